@@ -11,10 +11,6 @@ using System.IO.Ports;
 using System.IO;
 namespace CoreLib.Connections
 {
-    public delegate void OnSyncError(int errorType, string errorMessage);
-    public delegate void OnReadEnd(MapItem[] result);
-    public delegate void OnWriteEnd();
-    public delegate void OnSyncProgress(int perc);
     public class BelmeVioConnection
     {
         private static BelmeVioConnection _instance;

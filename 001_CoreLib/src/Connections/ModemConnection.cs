@@ -2,7 +2,7 @@ using System;
 using System.IO.Ports;
 using System.IO;
 using CoreLib.CentraleLIB;
-using CalvaTix;
+using QSoft;
 using System.Threading;
 
 namespace CoreLib.Connections

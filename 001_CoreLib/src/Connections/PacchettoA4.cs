@@ -37,6 +37,8 @@ namespace CoreLib.Connections
             DataInfoPC = 0x1f,
             ReqALL = 0x12,
             ReqRead = 0x38,
+            WRITE_BELMEVIO = 0x08,
+            READ_BELMEVIO = 0x38,
             CmdBYE = 0x99,
             Req_CBACK = 0x03,
             Cmd_UserArea = 0x15,

@@ -1,5 +1,4 @@
 using QSoft;
-using CoreLib.EEProm.Memories;
 
 namespace CoreLib.EEProm
 {

@@ -1,6 +1,4 @@
 using QSoft;
-using CoreLib.EEProm.Memories;
-using QSoft.Crittografia;
 
 namespace CoreLib.EEProm
 {

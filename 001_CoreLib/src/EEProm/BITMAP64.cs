@@ -1,7 +1,5 @@
 using QSoft;
-using CoreLib.EEProm.Memories;
-using CoreLib.Class.Utils;
-using QSoft.Crittografia;
+using static CoreLib.Class.Utils;
 
 namespace CoreLib.EEProm
 {

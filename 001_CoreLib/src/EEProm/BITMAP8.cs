@@ -4,9 +4,7 @@ using System.Linq;
 using System.Text;
 
 using QSoft;
-using CoreLib.EEProm.Memories;
-using CoreLib.Class.Utils;
-using QSoft.Crittografia;
+using static CoreLib.Class.Utils;
 
 namespace CoreLib.EEProm
 {

@@ -7,7 +7,7 @@ using QSoft;
 using System.Windows.Forms;
 using System.ComponentModel;
 using CoreLib.Class;
-using CoreLib.Class.Utils;
+using static CoreLib.Class.Utils;
 
 namespace CoreLib.IniMap
 {

@@ -1,4 +1,4 @@
-using CoreLib.Class.Utils;
+using static CoreLib.Class.Utils;
 using CoreLib.EEProm;
 using CoreLib.IniMap;
 using QSoft;

@@ -4,8 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using MetroFramework;
 using MetroFramework.Controls;
-using MetroFramework.Drawing;
-using MetroFramework.Forms;
 using CoreLib;
 using CoreLib.EEProm;
 using CoreLib.IniMap;
@@ -34,44 +32,44 @@ namespace xControls.mapCtrl
         {
             switch (this.mItem.ItemSize)
             {
-                case MapItem.ItemSizeType.UINT8:
-                case MapItem.ItemSizeType.UINT16:
-                case MapItem.ItemSizeType.UINT24:
-                case MapItem.ItemSizeType.UINT32:
+                case MapItem.ItemSizeType.U8:
+                case MapItem.ItemSizeType.U16:
+                case MapItem.ItemSizeType.U32:
+                case MapItem.ItemSizeType.U64:
                     this.InitUIntValue();
                     break;
 
-                case MapItem.ItemSizeType.SINT8:
-                case MapItem.ItemSizeType.SINT16:
-                case MapItem.ItemSizeType.SINT24:
-                case MapItem.ItemSizeType.SINT32:
+                case MapItem.ItemSizeType.S8:
+                case MapItem.ItemSizeType.S16:
+                case MapItem.ItemSizeType.S32:
+                case MapItem.ItemSizeType.S64:
                     this.InitSIntValue();
                     break;
 
-                case MapItem.ItemSizeType.HEX8:
-                case MapItem.ItemSizeType.HEX16:
-                case MapItem.ItemSizeType.HEX24:
-                case MapItem.ItemSizeType.HEX32:
+                case MapItem.ItemSizeType.H8:
+                case MapItem.ItemSizeType.H16:
+                case MapItem.ItemSizeType.H32:
+                case MapItem.ItemSizeType.H64:
                     this.InitHIntValue();
                     break;
 
-                case MapItem.ItemSizeType.STRING8:
-                case MapItem.ItemSizeType.STRING16:
-                case MapItem.ItemSizeType.STRING24:
-                case MapItem.ItemSizeType.STRING32:
+                case MapItem.ItemSizeType.XW_STRING_16:
+                case MapItem.ItemSizeType.XW_STRING_32:
+                case MapItem.ItemSizeType.XW_STRING_64:
+                case MapItem.ItemSizeType.STRING_MAIL:
                     this.InitXWString();
                     break;
 
-                case MapItem.ItemSizeType.STRING32IP:
+                case MapItem.ItemSizeType.STRING_IP:
                     this.InitStringIP();
                     break;
 
-                case MapItem.ItemSizeType.STRING32TEL:
+                case MapItem.ItemSizeType.NIB_NUM_TEL:
                     this.InitStringTel();
                     break;
 
-                case MapItem.ItemSizeType.STRING32CODE:
-                case MapItem.ItemSizeType.STRING64CODE:
+                case MapItem.ItemSizeType.NIB_NUM_CODE:
+                case MapItem.ItemSizeType.NIB_PIN:
                     this.InitStringCode();
                     break;
 
@@ -102,47 +100,47 @@ namespace xControls.mapCtrl
 
             switch (this.mItem.ItemSize)
             {
-                case MapItem.ItemSizeType.UINT8:
-                case MapItem.ItemSizeType.UINT16:
-                case MapItem.ItemSizeType.UINT24:
-                case MapItem.ItemSizeType.UINT32:
+                case MapItem.ItemSizeType.U8:
+                case MapItem.ItemSizeType.U16:
+                case MapItem.ItemSizeType.U32:
+                case MapItem.ItemSizeType.U64:
                     txt.Text = this.mItem.Bitmap.ULongValue.ToString();
                     break;
 
-                case MapItem.ItemSizeType.SINT8:
-                case MapItem.ItemSizeType.SINT16:
-                case MapItem.ItemSizeType.SINT24:
-                case MapItem.ItemSizeType.SINT32:
+                case MapItem.ItemSizeType.S8:
+                case MapItem.ItemSizeType.S16:
+                case MapItem.ItemSizeType.S32:
+                case MapItem.ItemSizeType.S64:
                     txt.Text = this.mItem.Bitmap.LongValue.ToString();
                     break;
 
-                case MapItem.ItemSizeType.HEX8:
-                case MapItem.ItemSizeType.HEX16:
-                case MapItem.ItemSizeType.HEX24:
-                case MapItem.ItemSizeType.HEX32:
+                case MapItem.ItemSizeType.H8:
+                case MapItem.ItemSizeType.H16:
+                case MapItem.ItemSizeType.H32:
+                case MapItem.ItemSizeType.H64:
                     txt.Text = this.mItem.BitmapHexValue;
                     break;
 
-                case MapItem.ItemSizeType.STRING8:
-                case MapItem.ItemSizeType.STRING16:
-                case MapItem.ItemSizeType.STRING24:
-                case MapItem.ItemSizeType.STRING32:
+                case MapItem.ItemSizeType.XW_STRING_16:
+                case MapItem.ItemSizeType.XW_STRING_32:
+                case MapItem.ItemSizeType.XW_STRING_64:
+                case MapItem.ItemSizeType.STRING_MAIL:
                     // String kinds reuse their Init methods, which also reset MaxLength and
                     // re-attach handlers. The -= before += keeps each handler attached once
                     // however often this runs.
                     this.InitXWString();
                     break;
 
-                case MapItem.ItemSizeType.STRING32IP:
+                case MapItem.ItemSizeType.STRING_IP:
                     this.InitStringIP();
                     break;
 
-                case MapItem.ItemSizeType.STRING32TEL:
+                case MapItem.ItemSizeType.NIB_NUM_TEL:
                     this.InitStringTel();
                     break;
 
-                case MapItem.ItemSizeType.STRING32CODE:
-                case MapItem.ItemSizeType.STRING64CODE:
+                case MapItem.ItemSizeType.NIB_NUM_CODE:
+                case MapItem.ItemSizeType.NIB_PIN:
                     this.InitStringCode();
                     break;
 
@@ -331,12 +329,12 @@ namespace xControls.mapCtrl
         private void InitHIntValue()
         {
             this.txt.Text = this.mItem.BitmapHexValue;
-            // Each hex character stands for 4 bits, so HEX16 allows 4 characters and HEX8 allows
+            // Each hex character stands for 4 bits, so H16 allows 4 characters and H8 allows
             // 2.
-            if (this.mItem.ItemSize == MapItem.ItemSizeType.HEX32) this.txt.MaxLength = 16;
-            if (this.mItem.ItemSize == MapItem.ItemSizeType.HEX24) this.txt.MaxLength = 8;
-            if (this.mItem.ItemSize == MapItem.ItemSizeType.HEX16) this.txt.MaxLength = 4;
-            if (this.mItem.ItemSize == MapItem.ItemSizeType.HEX8) this.txt.MaxLength = 2;
+            if (this.mItem.ItemSize == MapItem.ItemSizeType.H64) this.txt.MaxLength = 16;
+            if (this.mItem.ItemSize == MapItem.ItemSizeType.H32) this.txt.MaxLength = 8;
+            if (this.mItem.ItemSize == MapItem.ItemSizeType.H16) this.txt.MaxLength = 4;
+            if (this.mItem.ItemSize == MapItem.ItemSizeType.H8) this.txt.MaxLength = 2;
             this.txt.TextChanged -= Txt_TextChangedHIntVal;
             this.txt.TextChanged += new EventHandler(this.Txt_TextChangedHIntVal);
             this.txt.GotFocus -= Chk_SelectEvent;

@@ -24,7 +24,7 @@ namespace belmeVio.Controls.Containers
             {
                 c = new xMapComboControl(mItem);
             }
-            else if (mItem.ItemSize == MapItem.ItemSizeType.ITEM_SIZE_BIT)
+            else if (mItem.ItemSize == MapItem.ItemSizeType.BIT)
             {
                 c = new xMapToggleControl(mItem);
             }
@@ -35,7 +35,7 @@ namespace belmeVio.Controls.Containers
             // Child events are routed through this container's own events.
             c.ItemSelected += CtrlInt_ItemSelected;
             c.ValueChanged += CtrlInt_ValueChanged;
-            if (mapSection.Mode == MapSection.SMode.MODE_READ)
+            if (mapSection.Mode == MapSection.SMode.READONLY)
             {
                 c.SetReadOnly();
             }

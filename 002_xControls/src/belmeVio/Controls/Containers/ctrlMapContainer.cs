@@ -53,10 +53,10 @@ namespace belmeVio.Controls.Containers
             groupName = mS.Groups.ToArray();
             btnRead.Click += BtnRead_Click;
             btnWrite.Click += BtnWrite_Click;
-            btnWrite.Visible = mS.Mode == MapSection.SMode.MODE_WRITE;
+            btnWrite.Visible = mS.Mode == MapSection.SMode.READWRITE;
             // AutoRead is offered only in read mode. Unchecking it in other modes keeps the timer
             // off.
-            if (mS.Mode == MapSection.SMode.MODE_READ)
+            if (mS.Mode == MapSection.SMode.READONLY)
             {
                 chkAutoRead.Visible = true;
             }
@@ -141,7 +141,7 @@ namespace belmeVio.Controls.Containers
             groupName = mS.Groups.ToArray();
             btnRead.Click += BtnRead_Click;
             btnWrite.Click += BtnWrite_Click;
-            if (mS.Mode == MapSection.SMode.MODE_READ)
+            if (mS.Mode == MapSection.SMode.READONLY)
             {
                 chkAutoRead.Visible = true;
             }

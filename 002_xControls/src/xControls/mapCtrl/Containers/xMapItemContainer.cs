@@ -104,7 +104,7 @@ namespace xControls.mapCtrl.Containers
         #region -----[ Metodi protetti ]-----
 
         /// <summary>
-        /// Order matters: RangeMode wins over FlagsMode, and FlagsMode over ComboMode. A REAL-sized
+        /// Order matters: RangeMode wins over FlagsMode, and FlagsMode over ComboMode. A BIT-sized
         /// item with none of these modes still gets a toggle. Anything else falls back to a text
         /// editor.
         /// </summary>
@@ -115,7 +115,7 @@ namespace xControls.mapCtrl.Containers
             if (mItem.RangeMode) ctrl = new xMapNumericControl(mItem);
             else if (mItem.FlagsMode) ctrl = new xMapToggleControl(mItem);
             else if (mItem.ComboMode) ctrl = new xMapComboControl(mItem);
-            else if (mItem.ItemSize == MapItem.ItemSizeType.REAL) ctrl = new xMapToggleControl(mItem);
+            else if (mItem.ItemSize == MapItem.ItemSizeType.BIT) ctrl = new xMapToggleControl(mItem);
             else ctrl = new xMapTextControl(mItem);
 
             // Both handlers pass the child editor as sender, so subscribers can tell which entry
