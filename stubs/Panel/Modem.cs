@@ -1,0 +1,105 @@
+// Stand-in for the modem in front of the alarm panel (a device, not rebuilt): AT commands until a
+// call, then the panel's A4 frames until "+++".
+using System;
+using System.IO;
+using System.Text;
+using System.Threading;
+
+namespace PanelStandIn
+{
+    class Modem
+    {
+        private readonly Stream link;
+        private readonly Panel panel;
+        private readonly string number;
+        private readonly string busy;
+        private readonly bool answeringMachine;
+        private DateTime lastHangUp = DateTime.MinValue;
+        private volatile bool ringing;
+
+        public Modem(Stream link, Panel panel, string number, string busy, bool answeringMachine, bool incomingCall)
+        {
+            this.link = link;
+            this.panel = panel;
+            this.number = number;
+            this.busy = busy;
+            this.answeringMachine = answeringMachine;
+            if (incomingCall) Ring();
+        }
+
+        public void Run()
+        {
+            string line;
+            while ((line = ReadLine()) != null)
+            {
+                string cmd = line.TrimStart('+').Trim().ToUpper();
+                if (cmd == "") continue;
+                Console.WriteLine("AT> " + cmd);
+                if (cmd.StartsWith("ATD"))
+                {
+                    string dialled = cmd.Substring(3).TrimStart('T', 'P');
+                    if (dialled == busy) Say("BUSY");
+                    else if (dialled != number) Say("NO CARRIER");
+                    else if (answeringMachine && DateTime.Now - lastHangUp > TimeSpan.FromSeconds(30)) Say("RINGING");
+                    else Call();
+                }
+                else if (cmd == "ATA" && ringing)
+                {
+                    ringing = false;
+                    Call();
+                }
+                else if (cmd == "ATH")
+                {
+                    lastHangUp = DateTime.Now;
+                    Say("OK");
+                    // After a call-back request the panel calls back once the line is free.
+                    if (panel.CallbackRequested)
+                    {
+                        panel.CallbackRequested = false;
+                        Ring();
+                    }
+                }
+                else Say("OK");
+            }
+        }
+
+        private void Call()
+        {
+            Say("CONNECT 9600");
+            Program.Serve(link, panel, true);
+        }
+
+        /// <summary>
+        /// RING every second until ATA.
+        /// </summary>
+        private void Ring()
+        {
+            ringing = true;
+            new Thread(() =>
+            {
+                while (ringing)
+                {
+                    Thread.Sleep(1000);
+                    if (ringing) Say("RING");
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        private void Say(string text)
+        {
+            Program.Write(link, Encoding.ASCII.GetBytes("\r\n" + text + "\r\n"));
+        }
+
+        private string ReadLine()
+        {
+            StringBuilder sb = new StringBuilder();
+            while (true)
+            {
+                byte[] b = Program.ReadBytes(link, 1);
+                if (b == null) return null;
+                if (b[0] == '\r' || b[0] == '\n') return sb.ToString();
+                sb.Append((char)b[0]);
+            }
+        }
+    }
+}
