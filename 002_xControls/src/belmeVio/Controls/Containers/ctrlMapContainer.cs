@@ -53,6 +53,7 @@ namespace belmeVio.Controls.Containers
             groupName = mS.Groups.ToArray();
             btnRead.Click += BtnRead_Click;
             btnWrite.Click += BtnWrite_Click;
+            btnRead.Visible = true;
             btnWrite.Visible = mS.Mode == MapSection.SMode.READWRITE;
             // AutoRead is offered only in read mode. Unchecking it in other modes keeps the timer
             // off.
