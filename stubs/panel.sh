@@ -8,7 +8,7 @@ panel="$here/Panel/bin/Debug/net48/Panel.exe"
 if [ "$1" = "--tcp" ]; then exec mono "$panel" "$@"; fi
 link=$1; shift
 side=$(mktemp -u /tmp/panel-pty.XXXXXX)
-socat pty,raw,echo=0,link="$link" pty,raw,echo=0,link="$side" &
+socat pty,rawer,link="$link" pty,rawer,link="$side" &
 socat_pid=$!
 trap 'kill $socat_pid $panel_pid 2>/dev/null; rm -f "$link"' EXIT
 trap 'exit 0' TERM INT

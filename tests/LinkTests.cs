@@ -1,4 +1,8 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Threading;
+using CoreLib.Class;
 using CoreLib.Connections;
 using CoreLib.IniMap;
 using Xunit;
@@ -15,17 +19,159 @@ namespace Tests
             this.link = link;
         }
 
+        private static MapItem[] Items(BelmevioMap map, string section)
+        {
+            return map.GetSectionByName(section).Items.ToArray();
+        }
+
         [Fact]
         public void ReadGivesThePanelsValuesOnTheUiThread()
         {
             BelmevioMap map = Env.NewMap();
-            MapItem[] items = map.GetSectionByName("SYSTEM_INFO").Items.ToArray();
-            SyncResult r = Sync.Read(link.Conn, items, 0, map);
+            SyncResult r = Sync.Read(link.Conn, Items(map, "SYSTEM_INFO"), 0, map);
             Assert.Null(r.ErrMessage);
             Assert.True(r.OnUiThread);
             Assert.Equal(1000, XMapUtils.GetSystemInfoByParamID(map, "Identify0002").GetItemIntValue());
             Assert.Contains(r.Items, i => i.LogicId == "Identify0002");
             Assert.Contains(0, r.Progress);
+        }
+
+        [Fact]
+        public void WriteStoresTheItemsInThePanel()
+        {
+            BelmevioMap map = Env.NewMap();
+            XMapUtils.SetCentralStringAsString(map, 0, "MAGAZZINO NORD");
+            XMapUtils.GetCentralParamByParamID(map, "CenParam0048").BitmapULongValue = 0x0102030405060708;
+            SyncResult w = Sync.Write(link.Conn, Items(map, "STRINGS_CENTRAL").Concat(Items(map, "CENTRAL PARAMETERS")).ToArray(), 0);
+            Assert.True(w.Done, w.ErrMessage);
+
+            BelmevioMap fresh = Env.NewMap();
+            Sync.Read(link.Conn, Items(fresh, "STRINGS_CENTRAL").Concat(Items(fresh, "CENTRAL PARAMETERS")).ToArray(), 0, fresh);
+            Assert.Equal("MAGAZZINO NORD", XMapUtils.GetCentralStringAsString(fresh, 0));
+            Assert.Equal(0x0102030405060708UL, XMapUtils.GetCentralParamByParamID(fresh, "CenParam0048").BitmapULongValue);
+        }
+
+        [Fact]
+        public void RefusedWriteIsRetriedOnceThenReported()
+        {
+            BelmevioMap map = Env.NewMap();
+            map.CurrentID = 9;
+            SyncResult w = Sync.Write(link.Conn, Items(map, "COMMAND"), 9);
+            Assert.Equal(-1, w.ErrType);
+            Assert.Contains("TIMEOUT/NACK WRITE", w.ErrMessage);
+            Assert.Equal(2, link.Panel.Lines.Count(l => l.StartsWith("<< 09-16-64-07-08-00-0F-00")));
+        }
+
+        [Fact]
+        public void CrcDiffGivesTheSectionsChangedOnEitherSide()
+        {
+            BelmevioMap map = Env.NewMap();
+            MapItem[] parameters = map.GetRealSections().Where(s => s.TypeMode == MapSection.TMode.PARAMETER).SelectMany(s => s.Items).ToArray();
+            Assert.True(Sync.Write(link.Conn, parameters, 0).Done);
+            Assert.Empty(Diff(map));
+
+            XMapUtils.SetActiveZone(map, 12, 1, true);
+            Assert.Equal(new[] { "STRINGS_ZONE", "ZONE" }, Diff(map).Select(i => i.SectionID).Distinct().OrderBy(n => n));
+
+            BelmevioMap other = Env.NewMap();
+            XMapUtils.SetCentralStringAsString(other, 0, "ALTRA");
+            Assert.True(Sync.Write(link.Conn, Items(other, "STRINGS_CENTRAL"), 0).Done);
+            Assert.Contains("STRINGS_CENTRAL", Diff(map).Select(i => i.SectionID));
+        }
+
+        private MapItem[] Diff(BelmevioMap map)
+        {
+            MapItem[] diff = null;
+            var done = new ManualResetEventSlim();
+            Ui.Run(() => link.Conn.GetCRCDiffItem(map, 0, (t, m) => done.Set(), items => { diff = items; done.Set(); }));
+            Assert.True(done.Wait(TimeSpan.FromSeconds(60)));
+            return diff;
+        }
+
+        [Fact]
+        public void NetworkedPanelAnswersThroughTicketAndSlot()
+        {
+            BelmevioMap map = Env.NewMap();
+            SyncResult r = Sync.Read(link.Conn, Items(map, "SYSTEM_INFO").Concat(Items(map, "STRINGS_CENTRAL")).ToArray(), 5, map);
+            Assert.Null(r.ErrMessage);
+            map.CurrentID = 5;
+            Assert.Equal(1005, XMapUtils.GetSystemInfoByParamID(map, "Identify0002").GetItemIntValue());
+            Assert.Contains(link.Panel.Lines, l => l.StartsWith("<< 00-16-64-08-08-04-15-10"));
+        }
+
+        [Fact]
+        public void DelayedReplyThatNeverComesTimesOut()
+        {
+            BelmevioMap map = Env.NewMap();
+            SyncResult r = Sync.Read(link.Conn, Items(map, "SYSTEM_INFO"), 9, map, null, 90);
+            Assert.Equal(-2, r.ErrType);
+        }
+
+        [Fact]
+        public void SystemCommandWaitsForItsAcknowledge()
+        {
+            BelmevioMap map = Env.NewMap();
+            MapItem[] command = XMapUtils.GetComandItem(map, XMapUtils.ComandType.LOOP_LEARN);
+            Assert.True(Sync.Write(link.Conn, command, 0).Done);
+            DateTime written = DateTime.Now;
+            MapItem[] result = null;
+            var done = new ManualResetEventSlim();
+            Ui.Run(() => link.Conn.WaitAckCommand(map, XMapUtils.ComandType.LOOP_LEARN, new CancelSyncOperation(), (t, m) => done.Set(), items => { result = items; done.Set(); }));
+            Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
+            Assert.False(result.Single(i => i.LogicId == "modbus0011").CurrentBitValue);
+            Assert.True(DateTime.Now - written > TimeSpan.FromSeconds(2.5));
+        }
+
+        [Fact]
+        public void CancelledReadGivesMinusThree()
+        {
+            BelmevioMap map = Env.NewMap();
+            SyncResult r = Sync.Read(link.Conn, Items(map, "STRINGS_ZONE"), 0, map, op => op.Cancel());
+            Assert.Equal(-3, r.ErrType);
+        }
+
+        [Fact]
+        public void NoPanelGivesNotConnected()
+        {
+            link.Conn.doDisconnect();
+            link.Panel.Dispose();
+            try
+            {
+                BelmevioMap map = Env.NewMap();
+                SyncResult r = Sync.Read(link.Conn, Items(map, "SYSTEM_INFO"), 0, map);
+                Assert.Equal(-1, r.ErrType);
+                Assert.Equal("NotConnected", r.ErrMessage);
+            }
+            finally
+            {
+                link.Panel = new StandIn("COM9", "--offline", "9");
+            }
+        }
+
+        private class DemoConnection : BelmeVioConnection
+        {
+        }
+
+        [Fact]
+        public void DemoModeAnswersWithoutAPanel()
+        {
+            File.WriteAllText("connection_debug", "");
+            BelmeVioConnection demo = Ui.Run(() => new DemoConnection());
+            File.Delete("connection_debug");
+            try
+            {
+                BelmevioMap map = Env.NewMap();
+                XMapUtils.SetCentralStringAsString(map, 0, "DEMO");
+                Assert.True(Sync.Write(demo, Items(map, "STRINGS_CENTRAL"), 0).Done);
+                SyncResult r = Sync.Read(demo, Items(map, "STRINGS_CENTRAL"), 0, map);
+                Assert.Null(r.ErrMessage);
+                Assert.Equal("DEMO", XMapUtils.GetCentralStringAsString(map, 0));
+                Assert.Single(r.Items);
+            }
+            finally
+            {
+                demo.CloseConnectionLayer();
+            }
         }
     }
 }

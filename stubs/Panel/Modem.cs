@@ -9,7 +9,8 @@ namespace PanelStandIn
 {
     class Modem
     {
-        private readonly Stream link;
+        private readonly Stream input;
+        private readonly Stream output;
         private readonly Panel panel;
         private readonly string number;
         private readonly string busy;
@@ -17,9 +18,10 @@ namespace PanelStandIn
         private DateTime lastHangUp = DateTime.MinValue;
         private volatile bool ringing;
 
-        public Modem(Stream link, Panel panel, string number, string busy, bool answeringMachine, bool incomingCall)
+        public Modem(Stream input, Stream output, Panel panel, string number, string busy, bool answeringMachine, bool incomingCall)
         {
-            this.link = link;
+            this.input = input;
+            this.output = output;
             this.panel = panel;
             this.number = number;
             this.busy = busy;
@@ -66,7 +68,7 @@ namespace PanelStandIn
         private void Call()
         {
             Say("CONNECT 9600");
-            Program.Serve(link, panel, true);
+            Program.Serve(input, output, panel, true);
         }
 
         /// <summary>
@@ -87,7 +89,7 @@ namespace PanelStandIn
 
         private void Say(string text)
         {
-            Program.Write(link, Encoding.ASCII.GetBytes("\r\n" + text + "\r\n"));
+            Program.Write(output, Encoding.ASCII.GetBytes("\r\n" + text + "\r\n"));
         }
 
         private string ReadLine()
@@ -95,7 +97,7 @@ namespace PanelStandIn
             StringBuilder sb = new StringBuilder();
             while (true)
             {
-                byte[] b = Program.ReadBytes(link, 1);
+                byte[] b = Program.ReadBytes(input, 1);
                 if (b == null) return null;
                 if (b[0] == '\r' || b[0] == '\n') return sb.ToString();
                 sb.Append((char)b[0]);

@@ -39,16 +39,18 @@ namespace PanelStandIn
                 while (true)
                 {
                     using (TcpClient client = listener.AcceptTcpClient())
-                        Serve(client.GetStream(), panel, false);
+                        Serve(client.GetStream(), client.GetStream(), panel, false);
                 }
             }
-            using (FileStream port = new FileStream(Option("--port"), FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1))
+            // Two streams on the pty: a stream's read-ahead would be dropped by its own writes.
+            using (FileStream input = new FileStream(Option("--port"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (FileStream output = new FileStream(Option("--port"), FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
             {
                 Console.WriteLine("panel on " + Option("--port"));
                 if (options.ContainsKey("--modem"))
-                    new Modem(port, panel, Option("--number"), Option("--busy"), options.ContainsKey("--answering-machine"), options.ContainsKey("--incoming-call")).Run();
+                    new Modem(input, output, panel, Option("--number"), Option("--busy"), options.ContainsKey("--answering-machine"), options.ContainsKey("--incoming-call")).Run();
                 else
-                    Serve(port, panel, false);
+                    Serve(input, output, panel, false);
             }
         }
 
@@ -65,20 +67,22 @@ namespace PanelStandIn
         /// <summary>
         /// Answers frames until the stream ends, or, in a modem call, until the "+++" escape.
         /// </summary>
-        public static void Serve(Stream link, Panel panel, bool modem)
+        public static void Serve(Stream input, Stream output, Panel panel, bool modem)
         {
             while (true)
             {
-                byte[] head = ReadBytes(link, 3);
+                byte[] head = ReadBytes(input, 3);
                 if (head == null) return;
                 if (modem && head.All(b => b == '+')) return;
-                byte[] rest = ReadBytes(link, 2);
-                byte[] tail = rest == null ? null : ReadBytes(link, Math.Max(rest[0] - 1 + 2, 0));
+                byte[] rest = ReadBytes(input, 2);
+                byte[] tail = rest == null ? null : ReadBytes(input, Math.Max(rest[0] - 1 + 2, 0));
                 if (tail == null) return;
                 byte[] frame = head.Concat(rest).Concat(tail).ToArray();
                 Console.WriteLine("<< " + BitConverter.ToString(frame));
                 PacchettoA4 reply = panel.Answer(frame);
-                if (reply != null) Write(link, reply.ToByteArray());
+                if (reply == null) continue;
+                Console.WriteLine(">> " + reply.toDataByteString());
+                Write(output, reply.ToByteArray());
             }
         }
 
