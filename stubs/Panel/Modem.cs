@@ -1,5 +1,6 @@
 // Stand-in for the modem in front of the alarm panel (a device, not rebuilt): AT commands until a
-// call, then the panel's A4 frames until "+++".
+// call, then the panel's A4 frames until "+++". Results come as <CR><LF>text<CR><LF>; CONNECT and RING
+// bring one more line (the banner, the caller's number), as the library drains after them.
 using System;
 using System.IO;
 using System.Text;
@@ -34,7 +35,7 @@ namespace PanelStandIn
             string line;
             while ((line = ReadLine()) != null)
             {
-                string cmd = line.TrimStart('+').Trim().ToUpper();
+                string cmd = line.Trim().ToUpper();
                 if (cmd == "") continue;
                 Console.WriteLine("AT> " + cmd);
                 if (cmd.StartsWith("ATD"))
@@ -50,6 +51,7 @@ namespace PanelStandIn
                     ringing = false;
                     Call();
                 }
+                else if (cmd == "+++") Say("OK");
                 else if (cmd == "ATH")
                 {
                     lastHangUp = DateTime.Now;
@@ -65,14 +67,19 @@ namespace PanelStandIn
             }
         }
 
+        /// <summary>
+        /// CONNECT and the rest of the banner, then the panel until "+++", answered OK.
+        /// </summary>
         private void Call()
         {
-            Say("CONNECT 9600");
+            Say("CONNECT 9600", "PROTOCOL: NONE");
             Program.Serve(input, output, panel, true);
+            Console.WriteLine("AT> +++");
+            Say("OK");
         }
 
         /// <summary>
-        /// RING every second until ATA.
+        /// RING, with the caller's number, every second until ATA.
         /// </summary>
         private void Ring()
         {
@@ -82,14 +89,14 @@ namespace PanelStandIn
                 while (ringing)
                 {
                     Thread.Sleep(1000);
-                    if (ringing) Say("RING");
+                    if (ringing) Say("RING", "NMBR = " + number);
                 }
             }) { IsBackground = true }.Start();
         }
 
-        private void Say(string text)
+        private void Say(params string[] lines)
         {
-            Program.Write(output, Encoding.ASCII.GetBytes("\r\n" + text + "\r\n"));
+            Program.Write(output, Encoding.ASCII.GetBytes(string.Concat(Array.ConvertAll(lines, l => "\r\n" + l + "\r\n"))));
         }
 
         private string ReadLine()
@@ -99,8 +106,10 @@ namespace PanelStandIn
             {
                 byte[] b = Program.ReadBytes(input, 1);
                 if (b == null) return null;
-                if (b[0] == '\r' || b[0] == '\n') return sb.ToString();
-                sb.Append((char)b[0]);
+                if (b[0] == '\n') return sb.ToString();
+                if (b[0] != '\r') sb.Append((char)b[0]);
+                // The escape comes with no end of line.
+                if (sb.ToString() == "+++") return sb.ToString();
             }
         }
     }

@@ -87,16 +87,23 @@ namespace PanelStandIn
         }
 
         /// <summary>
-        /// Exactly count bytes, or null when the stream ends.
+        /// Exactly count bytes, or null when the stream ends or the link goes.
         /// </summary>
         public static byte[] ReadBytes(Stream link, int count)
         {
             byte[] data = new byte[count];
-            for (int got = 0; got < count; )
+            try
             {
-                int n = link.Read(data, got, count - got);
-                if (n <= 0) return null;
-                got += n;
+                for (int got = 0; got < count; )
+                {
+                    int n = link.Read(data, got, count - got);
+                    if (n <= 0) return null;
+                    got += n;
+                }
+            }
+            catch (IOException)
+            {
+                return null;
             }
             return data;
         }

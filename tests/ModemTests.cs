@@ -1,0 +1,121 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using CoreLib.CentraleLIB;
+using CoreLib.Connections;
+using Xunit;
+using static CoreLib.Connections.IConnectable;
+
+namespace Tests
+{
+    /// <summary>
+    /// ModemConnection against the stand-in's modem on the link COM7: the panel answers on 100,
+    /// 200 is busy.
+    /// </summary>
+    public class ModemTests
+    {
+        private readonly List<TipoEvento> events = new List<TipoEvento>();
+
+        private ModemConnection Watch(ModemConnection modem)
+        {
+            modem.SetEvent(t => { lock (events) events.Add(t); });
+            return modem;
+        }
+
+        [Fact]
+        public void DialsWithTheConfiguredCommandAndHangsUp()
+        {
+            string settings = Path.GetTempFileName();
+            File.WriteAllText(settings, "<main><ModemConnection><atd_cmd>ATDT</atd_cmd><sleep_after_connect>100</sleep_after_connect></ModemConnection></main>");
+            using (StandIn modemPanel = new StandIn("COM7", "--modem", "--number", "100", "--busy", "200"))
+            {
+                ModemConnection modem = Watch(new ModemConnection("COM7", 9600, "100"));
+                modem.MainParameters = new MainParameters(0, 0, 0, null, new QSoft.QXml(settings), null, "");
+                Assert.True(modem.Connect());
+                Assert.Contains("AT> ATDT100", modemPanel.Lines);
+                ProtocolloA4 a4 = new ProtocolloA4(modem, 170);
+                Assert.Equal(SendStatus.OK, a4.InviaPacchettoBelmeVio(new PacchettoBelmeVio(170, 0x0002, (byte)4)));
+                ReciveStatus st;
+                Assert.Equal(new byte[] { 0, 0, 2, 0xE8, 0x03, 0, 0 }, a4.RiceviPacchettoBelmeVio(out st).Data);
+                Assert.True(modem.Disconnect());
+                Assert.Equal(new[] { TipoEvento.CALL, TipoEvento.DISCONNECT }, events.ToArray());
+                Assert.Contains("AT> ATH", modemPanel.Lines);
+
+                Assert.False(Watch(new ModemConnection("COM7", 9600, "200")).Connect());
+                Assert.False(Watch(new ModemConnection("COM7", 9600, "300")).Connect());
+                Assert.Contains(TipoEvento.BUSY, events.ToArray());
+                Assert.Contains(TipoEvento.NO_CARRIER, events.ToArray());
+            }
+        }
+
+        [Fact]
+        public void SkipsTheAnsweringMachine()
+        {
+            using (StandIn modemPanel = new StandIn("COM7", "--modem", "--number", "100", "--answering-machine"))
+            {
+                ModemConnection modem = Watch(new ModemConnection("COM7", 9600, "100", false, true));
+                Assert.True(modem.Connect());
+                Assert.Equal(new[] { TipoEvento.CALL, TipoEvento.DISCONNECT, TipoEvento.RECALL }, events.ToArray());
+                Assert.Equal(2, modemPanel.Lines.Count(l => l == "AT> ATD100"));
+                modem.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void AsksForTheCallBackAndTakesIt()
+        {
+            using (StandIn modemPanel = new StandIn("COM7", "--modem", "--number", "100"))
+            {
+                ModemConnection modem = Watch(new ModemConnection("COM7", 9600, "100", true, false));
+                Assert.True(modem.Connect());
+                Assert.Contains(TipoEvento.WAIT_RECALL, events.ToArray());
+                Assert.Contains(modemPanel.Lines, l => l.StartsWith("<< AA-16-30-01-03"));
+                Assert.Contains("AT> ATA", modemPanel.Lines);
+                Assert.True(modem.IsConnected);
+                modem.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void WaitsForThePanelsCall()
+        {
+            using (StandIn modemPanel = new StandIn("COM7", "--modem", "--number", "100", "--incoming-call"))
+            {
+                ModemConnection modem = Watch(new ModemConnection("COM7", 9600, "100"));
+                modem.StartCallListener();
+                for (int i = 0; i < 100 && !events.Contains(TipoEvento.CONNECT); i++) Thread.Sleep(100);
+                modem.EndWaitCall();
+                Assert.Equal(new[] { TipoEvento.WAIT_CALL, TipoEvento.CALL_FOUND, TipoEvento.CONNECT, TipoEvento.DISCONNECT }, events.ToArray());
+            }
+        }
+    }
+
+    public class TcpTests
+    {
+        [Fact]
+        public void TalksA4OverTcp()
+        {
+            using (new StandIn("--tcp", "47611"))
+            {
+                TcpConnection tcp = new TcpConnection("127.0.0.1", 47611);
+                Assert.True(tcp.Connect());
+                ProtocolloA4 a4 = new ProtocolloA4(tcp);
+                Assert.Equal(SendStatus.OK, a4.InviaPacchettoBelmeVio(new PacchettoBelmeVio(0, 0x0002, (byte)4)));
+                ReciveStatus st;
+                PacchettoBelmeVio reply = new PacchettoBelmeVio(a4.RiceviPacchettoBelmeVio(out st));
+                Assert.Equal(ReciveStatus.OK, st);
+                Assert.Equal(0x0002, reply.StartAddress);
+                Assert.Equal(1000, System.BitConverter.ToInt32(reply.Data, 0));
+
+                // Nothing asked, nothing comes: the link's receive timeout passes.
+                tcp.ReciveTimeout = 300;
+                Assert.Equal(PacchettoA4.CmdCode.NULL, a4.RiceviPacchettoBelmeVio(out st).Cmd);
+                Assert.Equal(ReciveStatus.RECIVE_TIMEOUT, st);
+                a4.EndConnection();
+                Assert.False(a4.isConnected());
+                Assert.Equal(SendStatus.NOT_CONNECTED, a4.InviaPacchettoBelmeVio(new PacchettoBelmeVio(0, 0, (byte)1)));
+            }
+        }
+    }
+}
