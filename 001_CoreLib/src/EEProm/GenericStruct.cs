@@ -69,7 +69,7 @@ namespace CoreLib.EEProm
         {
             foreach (BITMAP_N item in this.fileds_list)
             {
-                start_pos = item.FromByteArray(array, start_pos);
+                start_pos += item.FromByteArray(array, start_pos);
             }
             return start_pos;
         }
