@@ -1,0 +1,293 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using belmeVio.Controls.Containers;
+using CoreLib.IniMap;
+using MetroFramework;
+using MetroFramework.Controls;
+using xControls.Class;
+using xControls.ctrl;
+using xControls.mapCtrl;
+using xControls.mapCtrl.Containers;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The editors in forms on the UI thread, under Xvfb.
+    /// </summary>
+    public class ControlTests
+    {
+        private static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (Control d in All(c)) yield return d;
+            }
+        }
+
+        private static T Find<T>(Control parent, string name = null) where T : Control
+        {
+            return All(parent).OfType<T>().First(c => name == null || c.Name == name);
+        }
+
+        private static void Raise(Control c, string method)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
+        }
+
+        [Fact]
+        public void ItemEditorsShowWriteBackAndReport()
+        {
+            BelmevioMap map = Env.NewMap();
+            Ui.Run(() =>
+            {
+                MapItem key = XMapUtils.GetCentralParamByParamID(map, "CenParam0040");
+                key.BitmapULongValue = 0xBEEF;
+                xMapTextControl text = new xMapTextControl(key);
+                Form form = Ui.Show(text);
+                MetroTextBox txt = Find<MetroTextBox>(text);
+                Assert.Equal("0x0000BEEF", txt.Text);
+                Assert.Equal(8, txt.MaxLength);
+                Assert.Equal("Chiave impianto", text.MapLabel);
+                object changedItem = null, selectedItem = null;
+                text.ValueChanged += (s, e) => changedItem = s;
+                text.ItemSelected += (s, e) => selectedItem = s;
+                txt.Text = "CAFE";
+                Assert.Equal(0xCAFEUL, key.BitmapULongValue);
+                Assert.True(map.Modified);
+                Assert.Same(key, changedItem);
+                Raise(txt, "OnClick");
+                Assert.Same(key, selectedItem);
+                text.SetReadOnly();
+                Assert.False(txt.Enabled);
+                text.SetGridMode(true);
+                Assert.True(text.ViewModeGrid);
+                text.SetGridMode(false);
+                Assert.False(text.ViewModeGrid);
+
+                MapItem entry = XMapUtils.GetCentralParamByParamID(map, "CenParam0024");
+                xMapNumericControl numeric = new xMapNumericControl(entry);
+                form.Controls.Add(numeric);
+                MetroNumericUpDown num = Find<MetroNumericUpDown>(numeric);
+                Assert.Equal(60m, num.Maximum);
+                Assert.Equal(1, num.DecimalPlaces);
+                num.Value = 12.5m;
+                Assert.Equal(125, entry.GetItemIntValue());
+
+                MapItem mode = XMapUtils.GetCentralParamByParamID(map, "CenParam0008");
+                xMapComboControl combo = new xMapComboControl(mode);
+                form.Controls.Add(combo);
+                ComboBox cmb = Find<ComboBox>(combo);
+                Assert.Equal("Normale", cmb.Text);
+                cmb.SelectedIndex = 1;
+                Assert.Equal(1, mode.GetItemIntValue());
+
+                MapItem gsm = XMapUtils.GetCommunicatorParamByParamID(map, 1, "Communicator0002");
+                xMapToggleControl toggle = new xMapToggleControl(gsm);
+                xMapCheckControl check = new xMapCheckControl(XMapUtils.GetCommunicatorParamByParamID(map, 1, "Communicator0001"));
+                form.Controls.Add(toggle);
+                form.Controls.Add(check);
+                Find<MetroToggle>(toggle).Checked = true;
+                Find<MetroCheckBox>(check).Checked = true;
+                Assert.True(XMapUtils.GetXGSM485Comm(map) && XMapUtils.GetEwebComm(map));
+
+                MapItem start = XMapUtils.GetTimerParamByParamID(map, 0, "Timers0000");
+                start.SetItemIntValue(135);
+                xMapTimeCtrl time = new xMapTimeCtrl(start);
+                form.Controls.Add(time);
+                Assert.Equal(2m, Find<MetroNumericUpDown>(time, "numH").Value);
+                Find<MetroNumericUpDown>(time, "numM").Value = 30;
+                Assert.Equal(150, start.GetItemIntValue());
+
+                MapItem serial = XMapUtils.GetSystemInfoByParamID(map, "Identify0002");
+                serial.Bitmap.FromByteArray(new byte[] { 4, 3, 2, 1 }, 0);
+                xMapCodeControl code = new xMapCodeControl(serial);
+                form.Controls.Add(code);
+                Assert.Equal("1", Find<MetroTextBox>(code, "txtC1").Text);
+                Find<MetroTextBox>(code, "txtC4").Text = "9";
+                Assert.Equal(new byte[] { 9, 3, 2, 1 }, serial.Bitmap.ToByteArray());
+
+                xMapControl untranslated = new xMapComboControl(map.GetSectionByName("WIZARD").Items[1]);
+                Assert.Equal("Tipo di impianto", untranslated.MapLabel);
+                form.Close();
+            });
+        }
+
+        [Fact]
+        public void TextEditorMarksAValueThatDoesNotFit()
+        {
+            BelmevioMap map = Env.NewMap();
+            Ui.Run(() =>
+            {
+                MapItem ip = XMapUtils.GetCommunicatorParamByParamID(map, 3, "Communicator3_0000");
+                MetroTextBox txt = Find<MetroTextBox>(new xMapTextControl(ip));
+                txt.Text = "300.1.1.1";
+                Assert.Equal(Color.LightCoral, txt.BackColor);
+                Assert.Equal("44.1.1.1", CoreLib.EEProm.BITMAP8.GetIP4AddressString(ip.Bitmap.ToByteArray()));
+                txt.Text = "10.0.0.1";
+                Assert.Equal(Color.White, txt.BackColor);
+
+                MapItem offset = XMapUtils.GetCentralParamByParamID(map, "CenParam0056");
+                MetroTextBox signed = Find<MetroTextBox>(new xMapTextControl(offset));
+                signed.Text = "-12";
+                Assert.Equal(-12, offset.BitmapLongValue);
+                signed.Text = "dodici";
+                Assert.Equal(Color.LightCoral, signed.BackColor);
+                Assert.Equal(-12, offset.BitmapLongValue);
+            });
+        }
+
+        [Fact]
+        public void SectionViewLaysOutGroupsAndRepeatsAndRaisesRequests()
+        {
+            BelmevioMap map = Env.NewMap();
+            var autoRead = new ManualResetEventSlim();
+            ctrlMapContainer info = null;
+            Ui.Run(() =>
+            {
+                ctrlMapContainer central = new ctrlMapContainer(map.GetSectionByName("CENTRAL PARAMETERS"));
+                Form form = Ui.Show(central);
+                Assert.Equal(new[] { "Generale", "Codici" }, Find<MetroTabControl>(central).TabPages.Cast<TabPage>().Select(p => p.Text));
+                MapItem[] requested = null;
+                central.RequestRead += (s, e) => requested = (MapItem[])s;
+                central.RequestWrite += (s, e) => requested = (MapItem[])s;
+                Find<Button>(central, "btnRead").PerformClick();
+                Assert.Equal(8, requested.Length);
+
+                ctrlMapContainer phones = new ctrlMapContainer(map.GetSectionByName("COMMUNICATOR2"));
+                form.Controls.Add(phones);
+                phones.RequestWrite += (s, e) => requested = (MapItem[])s;
+                NumericUpDown numRepeat = Find<NumericUpDown>(phones, "numRepeat");
+                Assert.True(numRepeat.Visible);
+                Assert.Equal(3m, numRepeat.Maximum);
+                numRepeat.Value = 2;
+                Find<Button>(phones, "btnWrite").PerformClick();
+                Assert.Equal(3, requested.Length);
+                Assert.All(requested, i => Assert.Equal(2, i.RepeatId));
+
+                info = new ctrlMapContainer(map.GetSectionByName("SYSTEM_INFO"));
+                form.Controls.Add(info);
+                Assert.False(Find<Button>(info, "btnWrite").Visible);
+                Assert.False(Find<MetroTextBox>(info).Enabled);
+                info.RequestRead += (s, e) => autoRead.Set();
+                Find<CheckBox>(info, "chkAutoRead").Checked = true;
+            });
+            Assert.True(autoRead.Wait(TimeSpan.FromSeconds(10)));
+            Ui.Run(() => info.releaseResource());
+        }
+
+        [Fact]
+        public void ItemListStacksEditorsAndRefreshesThem()
+        {
+            BelmevioMap map = Env.NewMap();
+            Ui.Run(() =>
+            {
+                xMapItemContainer list = new xMapItemContainer(map.GetSectionByName("COMMUNICATOR1").Items.ToArray());
+                Ui.Show(list);
+                xMapControl[] editors = list.Controls.Cast<xMapControl>().ToArray();
+                Assert.Equal(new[] { typeof(xMapToggleControl), typeof(xMapToggleControl), typeof(xMapNumericControl), typeof(xMapComboControl) }, editors.Select(e => e.GetType()));
+                Assert.Equal(editors[0].Height, editors[1].Top);
+                XMapUtils.SetEwebComm(map, true);
+                list.RefreshAll();
+                Assert.True(Find<MetroToggle>(editors[0]).Checked);
+            });
+        }
+
+        public class Row
+        {
+            [xGridField("GRID_Name", ColWidth = 120)]
+            public string Name { get; set; }
+            [xGridField("GRID_Zone", ColWidth = -25)]
+            public int Zone { get; set; }
+            [xGridField("GRID_Secret", Hide = true)]
+            public string Secret { get; set; }
+            public bool ACTIVE { get; set; }
+        }
+
+        [Fact]
+        public void GridShowsObjectsAndSelectsRows()
+        {
+            Env.Init();
+            Ui.Run(() =>
+            {
+                xGrid grid = new xGrid();
+                Ui.Show(grid);
+                List<Row> rows = new List<Row> { new Row { Name = "Ingresso", Zone = 1 }, new Row { Name = "Garage", Zone = 2, ACTIVE = true } };
+                grid.setData(rows);
+                TableLayoutPanel tbl = Find<TableLayoutPanel>(grid);
+                Assert.Equal(new[] { "Nome", "Zona", "Attivo" }, Enumerable.Range(0, 3).Select(c => tbl.GetControlFromPosition(c, 0).Text));
+                Assert.Equal(SizeType.Absolute, tbl.ColumnStyles[0].SizeType);
+                Assert.Equal(SizeType.Percent, tbl.ColumnStyles[1].SizeType);
+                Assert.Equal("True", tbl.GetControlFromPosition(2, 2).Text);
+
+                object clicked = null;
+                grid.cellClickEvent += (s, e) => clicked = s;
+                Raise(tbl.GetControlFromPosition(1, 2), "OnClick");
+                Assert.Same(rows[1], clicked);
+                Assert.Equal(Color.LightGray, tbl.GetControlFromPosition(0, 2).BackColor);
+                Raise(tbl.GetControlFromPosition(0, 1), "OnClick");
+                Assert.Same(rows[0], clicked);
+                Assert.NotEqual(Color.LightGray, tbl.GetControlFromPosition(0, 2).BackColor);
+            });
+        }
+
+        [Fact]
+        public void ThemedControls()
+        {
+            Env.Init();
+            Ui.Run(() =>
+            {
+                xButton button = new xButton();
+                foreach (xButton.ImageType image in Enum.GetValues(typeof(xButton.ImageType)))
+                {
+                    button.SetImage(image);
+                    Assert.Equal(new Size(16, 16), button.Image.Size);
+                }
+                button.Name = "btnWrite";
+                button.Text = "altro";
+                Assert.Equal("Scrivi", button.Text);
+                Assert.Equal("Leggi", new xLabel("btnRead").Text);
+                Assert.Equal("Leggi", new xTile { Name = "btnRead" }.Text);
+                xGroupBox group = new xGroupBox { Text = "Zone" };
+                group.Name = "grpZone";
+                group.Text = "altro";
+                Assert.Equal("Zone", group.Text);
+
+                xNumericUD numeric = new xNumericUD { Maximum = 10 };
+                numeric.Value = 5;
+                Assert.Equal("5", Find<MetroTextBox>(numeric).Text);
+                Assert.Throws<ArgumentOutOfRangeException>(() => numeric.Value = 11);
+
+                MetroNumericUpDown metro = new MetroNumericUpDown();
+                Assert.Equal(MetroPaintNumericUpDown.BackColorNormal(MetroThemeStyle.Light), metro.BackColor);
+                metro.Theme = MetroThemeStyle.Dark;
+                metro.UseAlternateColors = true;
+                Assert.Equal(MetroPaintNumericUpDown.BackColorAlternate(MetroThemeStyle.Dark), metro.BackColor);
+                metro.Enabled = false;
+                Assert.Equal(MetroPaintNumericUpDown.ForeColorDisabled(MetroThemeStyle.Dark), metro.ForeColor);
+                metro.Enabled = true;
+                Form form = Ui.Show(new Panel());
+                form.Controls.Add(metro);
+                Assert.Equal(MetroPaintNumericUpDown.BorderColorNormal(MetroThemeStyle.Dark).ToArgb(), Border(metro));
+                Raise(metro, "OnMouseEnter");
+                Assert.Equal(MetroPaintNumericUpDown.BorderColorHot(MetroThemeStyle.Dark).ToArgb(), Border(metro));
+                form.Close();
+            });
+        }
+
+        private static int Border(Control c)
+        {
+            using (Bitmap shot = new Bitmap(c.Width, c.Height))
+            {
+                c.DrawToBitmap(shot, new Rectangle(0, 0, c.Width, c.Height));
+                return shot.GetPixel(0, c.Height / 2).ToArgb();
+            }
+        }
+    }
+}
