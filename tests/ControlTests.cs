@@ -22,20 +22,6 @@ namespace Tests
     /// </summary>
     public class ControlTests
     {
-        private static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control c in parent.Controls)
-            {
-                yield return c;
-                foreach (Control d in All(c)) yield return d;
-            }
-        }
-
-        private static T Find<T>(Control parent, string name = null) where T : Control
-        {
-            return All(parent).OfType<T>().First(c => name == null || c.Name == name);
-        }
-
         private static void Raise(Control c, string method)
         {
             typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
@@ -51,7 +37,7 @@ namespace Tests
                 key.BitmapULongValue = 0xBEEF;
                 xMapTextControl text = new xMapTextControl(key);
                 Form form = Ui.Show(text);
-                MetroTextBox txt = Find<MetroTextBox>(text);
+                MetroTextBox txt = Ui.Find<MetroTextBox>(text);
                 Assert.Equal("0x0000BEEF", txt.Text);
                 Assert.Equal(8, txt.MaxLength);
                 Assert.Equal("Chiave impianto", text.MapLabel);
@@ -74,7 +60,7 @@ namespace Tests
                 MapItem entry = XMapUtils.GetCentralParamByParamID(map, "CenParam0024");
                 xMapNumericControl numeric = new xMapNumericControl(entry);
                 form.Controls.Add(numeric);
-                MetroNumericUpDown num = Find<MetroNumericUpDown>(numeric);
+                MetroNumericUpDown num = Ui.Find<MetroNumericUpDown>(numeric);
                 Assert.Equal(60m, num.Maximum);
                 Assert.Equal(1, num.DecimalPlaces);
                 num.Value = 12.5m;
@@ -83,7 +69,7 @@ namespace Tests
                 MapItem mode = XMapUtils.GetCentralParamByParamID(map, "CenParam0008");
                 xMapComboControl combo = new xMapComboControl(mode);
                 form.Controls.Add(combo);
-                ComboBox cmb = Find<ComboBox>(combo);
+                ComboBox cmb = Ui.Find<ComboBox>(combo);
                 Assert.Equal("Normale", cmb.Text);
                 cmb.SelectedIndex = 1;
                 Assert.Equal(1, mode.GetItemIntValue());
@@ -93,24 +79,24 @@ namespace Tests
                 xMapCheckControl check = new xMapCheckControl(XMapUtils.GetCommunicatorParamByParamID(map, 1, "Communicator0001"));
                 form.Controls.Add(toggle);
                 form.Controls.Add(check);
-                Find<MetroToggle>(toggle).Checked = true;
-                Find<MetroCheckBox>(check).Checked = true;
+                Ui.Find<MetroToggle>(toggle).Checked = true;
+                Ui.Find<MetroCheckBox>(check).Checked = true;
                 Assert.True(XMapUtils.GetXGSM485Comm(map) && XMapUtils.GetEwebComm(map));
 
                 MapItem start = XMapUtils.GetTimerParamByParamID(map, 0, "Timers0000");
                 start.SetItemIntValue(135);
                 xMapTimeCtrl time = new xMapTimeCtrl(start);
                 form.Controls.Add(time);
-                Assert.Equal(2m, Find<MetroNumericUpDown>(time, "numH").Value);
-                Find<MetroNumericUpDown>(time, "numM").Value = 30;
+                Assert.Equal(2m, Ui.Find<MetroNumericUpDown>(time, "numH").Value);
+                Ui.Find<MetroNumericUpDown>(time, "numM").Value = 30;
                 Assert.Equal(150, start.GetItemIntValue());
 
                 MapItem serial = XMapUtils.GetSystemInfoByParamID(map, "Identify0002");
                 serial.Bitmap.FromByteArray(new byte[] { 4, 3, 2, 1 }, 0);
                 xMapCodeControl code = new xMapCodeControl(serial);
                 form.Controls.Add(code);
-                Assert.Equal("1", Find<MetroTextBox>(code, "txtC1").Text);
-                Find<MetroTextBox>(code, "txtC4").Text = "9";
+                Assert.Equal("1", Ui.Find<MetroTextBox>(code, "txtC1").Text);
+                Ui.Find<MetroTextBox>(code, "txtC4").Text = "9";
                 Assert.Equal(new byte[] { 9, 3, 2, 1 }, serial.Bitmap.ToByteArray());
 
                 xMapControl untranslated = new xMapComboControl(map.GetSectionByName("WIZARD").Items[1]);
@@ -126,7 +112,7 @@ namespace Tests
             Ui.Run(() =>
             {
                 MapItem ip = XMapUtils.GetCommunicatorParamByParamID(map, 3, "Communicator3_0000");
-                MetroTextBox txt = Find<MetroTextBox>(new xMapTextControl(ip));
+                MetroTextBox txt = Ui.Find<MetroTextBox>(new xMapTextControl(ip));
                 txt.Text = "300.1.1.1";
                 Assert.Equal(Color.LightCoral, txt.BackColor);
                 Assert.Equal("44.1.1.1", CoreLib.EEProm.BITMAP8.GetIP4AddressString(ip.Bitmap.ToByteArray()));
@@ -134,7 +120,7 @@ namespace Tests
                 Assert.Equal(Color.White, txt.BackColor);
 
                 MapItem offset = XMapUtils.GetCentralParamByParamID(map, "CenParam0056");
-                MetroTextBox signed = Find<MetroTextBox>(new xMapTextControl(offset));
+                MetroTextBox signed = Ui.Find<MetroTextBox>(new xMapTextControl(offset));
                 signed.Text = "-12";
                 Assert.Equal(-12, offset.BitmapLongValue);
                 signed.Text = "dodici";
@@ -153,30 +139,30 @@ namespace Tests
             {
                 ctrlMapContainer central = new ctrlMapContainer(map.GetSectionByName("CENTRAL PARAMETERS"));
                 Form form = Ui.Show(central);
-                Assert.Equal(new[] { "Generale", "Codici" }, Find<MetroTabControl>(central).TabPages.Cast<TabPage>().Select(p => p.Text));
+                Assert.Equal(new[] { "Generale", "Codici" }, Ui.Find<MetroTabControl>(central).TabPages.Cast<TabPage>().Select(p => p.Text));
                 MapItem[] requested = null;
                 central.RequestRead += (s, e) => requested = (MapItem[])s;
                 central.RequestWrite += (s, e) => requested = (MapItem[])s;
-                Find<Button>(central, "btnRead").PerformClick();
+                Ui.Find<Button>(central, "btnRead").PerformClick();
                 Assert.Equal(8, requested.Length);
 
                 ctrlMapContainer phones = new ctrlMapContainer(map.GetSectionByName("COMMUNICATOR2"));
                 form.Controls.Add(phones);
                 phones.RequestWrite += (s, e) => requested = (MapItem[])s;
-                NumericUpDown numRepeat = Find<NumericUpDown>(phones, "numRepeat");
+                NumericUpDown numRepeat = Ui.Find<NumericUpDown>(phones, "numRepeat");
                 Assert.True(numRepeat.Visible);
                 Assert.Equal(3m, numRepeat.Maximum);
                 numRepeat.Value = 2;
-                Find<Button>(phones, "btnWrite").PerformClick();
+                Ui.Find<Button>(phones, "btnWrite").PerformClick();
                 Assert.Equal(3, requested.Length);
                 Assert.All(requested, i => Assert.Equal(2, i.RepeatId));
 
                 info = new ctrlMapContainer(map.GetSectionByName("SYSTEM_INFO"));
                 form.Controls.Add(info);
-                Assert.False(Find<Button>(info, "btnWrite").Visible);
-                Assert.False(Find<MetroTextBox>(info).Enabled);
+                Assert.False(Ui.Find<Button>(info, "btnWrite").Visible);
+                Assert.False(Ui.Find<MetroTextBox>(info).Enabled);
                 info.RequestRead += (s, e) => autoRead.Set();
-                Find<CheckBox>(info, "chkAutoRead").Checked = true;
+                Ui.Find<CheckBox>(info, "chkAutoRead").Checked = true;
             });
             Assert.True(autoRead.Wait(TimeSpan.FromSeconds(10)));
             Ui.Run(() => info.releaseResource());
@@ -195,7 +181,7 @@ namespace Tests
                 Assert.Equal(editors[0].Height, editors[1].Top);
                 XMapUtils.SetEwebComm(map, true);
                 list.RefreshAll();
-                Assert.True(Find<MetroToggle>(editors[0]).Checked);
+                Assert.True(Ui.Find<MetroToggle>(editors[0]).Checked);
             });
         }
 
@@ -220,7 +206,7 @@ namespace Tests
                 Ui.Show(grid);
                 List<Row> rows = new List<Row> { new Row { Name = "Ingresso", Zone = 1 }, new Row { Name = "Garage", Zone = 2, ACTIVE = true } };
                 grid.setData(rows);
-                TableLayoutPanel tbl = Find<TableLayoutPanel>(grid);
+                TableLayoutPanel tbl = Ui.Find<TableLayoutPanel>(grid);
                 Assert.Equal(new[] { "Nome", "Zona", "Attivo" }, Enumerable.Range(0, 3).Select(c => tbl.GetControlFromPosition(c, 0).Text));
                 Assert.Equal(SizeType.Absolute, tbl.ColumnStyles[0].SizeType);
                 Assert.Equal(SizeType.Percent, tbl.ColumnStyles[1].SizeType);
@@ -261,7 +247,7 @@ namespace Tests
 
                 xNumericUD numeric = new xNumericUD { Maximum = 10 };
                 numeric.Value = 5;
-                Assert.Equal("5", Find<MetroTextBox>(numeric).Text);
+                Assert.Equal("5", Ui.Find<MetroTextBox>(numeric).Text);
                 Assert.Throws<ArgumentOutOfRangeException>(() => numeric.Value = 11);
 
                 MetroNumericUpDown metro = new MetroNumericUpDown();

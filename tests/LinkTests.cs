@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
+using MetroFramework.Controls;
 using CoreLib.Class;
 using CoreLib.Connections;
 using CoreLib.IniMap;
@@ -146,6 +148,35 @@ namespace Tests
             {
                 link.Panel = new StandIn("COM9", "--offline", "9");
             }
+        }
+
+        [Fact]
+        public void ExampleReadsIntoItsEditorsAndWritesFromThem()
+        {
+            BelmevioMap map = Env.NewMap();
+            TabControl tabs = Ui.Run(() =>
+            {
+                Example.MainForm form = new Example.MainForm(map);
+                form.Show();
+                return Ui.Find<TabControl>(form);
+            });
+            Ui.Run(() => Ui.Find<Button>(tabs.TabPages[0], "btnRead").PerformClick());
+            Func<decimal> serial = () => Ui.Run(() => Ui.All(tabs.TabPages[0]).OfType<MetroNumericUpDown>().ElementAt(1).Value);
+            for (int i = 0; i < 100 && serial() != 1000; i++) Thread.Sleep(100);
+            Assert.Equal(1000, serial());
+
+            TabPage names = Ui.Run(() => tabs.TabPages.Cast<TabPage>().Single(p => p.Text == "Nome centrale"));
+            Ui.Run(() =>
+            {
+                tabs.SelectedTab = names;
+                Ui.Find<MetroTextBox>(names).Text = "ESEMPIO";
+                Ui.Find<Button>(names, "btnWrite").PerformClick();
+            });
+            BelmevioMap fresh = Env.NewMap();
+            for (int i = 0; i < 50 && XMapUtils.GetCentralStringAsString(fresh, 0) != "ESEMPIO"; i++)
+                Sync.Read(link.Conn, Items(fresh, "STRINGS_CENTRAL"), 0, fresh);
+            Assert.Equal("ESEMPIO", XMapUtils.GetCentralStringAsString(fresh, 0));
+            Ui.Run(() => tabs.FindForm().Hide());
         }
 
         private class DemoConnection : BelmeVioConnection

@@ -70,28 +70,31 @@ namespace Tests
             Assert.Null(lng.TranslateMapItem(map.GetSectionByName("WIZARD").Items[1]));
             Assert.Equal(new[] { "Normale", "Test" }, XMapUtils.GetCentralParamByParamID(map, "CenParam0008").CmbItems.Select(c => c.valore));
 
-            Panel page = new Panel { Name = "pageCentral" };
-            Button read = new Button { Name = "btnRead" };
-            Button write = new Button { Name = "btnWrite" };
-            page.Controls.Add(read);
-            page.Controls.Add(write);
-            Assert.True(lng.TranslateCtrl(read) && lng.TranslateCtrl(write));
-            Assert.Equal("Leggi parametri", read.Text);
-            Assert.Equal("Scrivi", write.Text);
-            Assert.False(lng.TranslateCtrl(new Label { Name = "lblNone" }));
-            TabControl tabs = new TabControl { Name = "tabMain" };
-            tabs.TabPages.Add(new TabPage { Name = "pageCentral" });
-            Assert.True(lng.TranslateCtrl(tabs));
-            Assert.Equal("Centrale", tabs.TabPages[0].Text);
+            Ui.Run(() =>
+            {
+                Panel page = new Panel { Name = "pageCentral" };
+                Button read = new Button { Name = "btnRead" };
+                Button write = new Button { Name = "btnWrite" };
+                page.Controls.Add(read);
+                page.Controls.Add(write);
+                Assert.True(lng.TranslateCtrl(read) && lng.TranslateCtrl(write));
+                Assert.Equal("Leggi parametri", read.Text);
+                Assert.Equal("Scrivi", write.Text);
+                Assert.False(lng.TranslateCtrl(new Label { Name = "lblNone" }));
+                TabControl tabs = new TabControl { Name = "tabMain" };
+                tabs.TabPages.Add(new TabPage { Name = "pageCentral" });
+                Assert.True(lng.TranslateCtrl(tabs));
+                Assert.Equal("Centrale", tabs.TabPages[0].Text);
 
-            ContextMenuStrip menu = new ContextMenuStrip();
-            ToolStripMenuItem item = new ToolStripMenuItem { Name = "mnuRead" };
-            item.DropDownItems.Add(new ToolStripMenuItem { Name = "mnuWrite" });
-            menu.Items.Add(item);
-            lng.TranslateContextMenuStrip(menu);
-            Assert.Equal("Leggi", item.Text);
-            Assert.Equal("Scrivi", item.DropDownItems[0].Text);
+                ContextMenuStrip menu = new ContextMenuStrip();
+                ToolStripMenuItem item = new ToolStripMenuItem { Name = "mnuRead" };
+                item.DropDownItems.Add(new ToolStripMenuItem { Name = "mnuWrite" });
+                menu.Items.Add(item);
+                lng.TranslateContextMenuStrip(menu);
+                Assert.Equal("Leggi", item.Text);
+                Assert.Equal("Scrivi", item.DropDownItems[0].Text);
 
+            });
             Assert.Equal("Rivelatore infrarosso", lng.TranslateSensorDescription(1, 0));
             Assert.Equal("Rivelatore infrarosso da esterno", lng.TranslateSensorDescription(1, 2));
             Assert.Equal("", lng.TranslateSensorDescription(2, 0));

@@ -25,6 +25,9 @@ namespace Tests
         static Env()
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            // Mono keeps one marshaling control for every WindowsFormsSynchronizationContext, made on the
+            // first thread that makes a control: that must be the UI thread, as in the host program.
+            Ui.Run(() => { });
             LanguageManager.InitTextFromIniFile();
             HelpText.InitTextFromIniFile();
             xControls.Class.LocalToolTipManager.InitTextFromIniFile();
@@ -61,7 +64,6 @@ namespace Tests
 
         static Ui()
         {
-            Env.Init();
             // The thread touches no static of this class: it would wait for this constructor.
             var ready = new ManualResetEventSlim();
             Form uiForm = null;
@@ -90,6 +92,20 @@ namespace Tests
         public static void Run(Action a)
         {
             form.Invoke(a);
+        }
+
+        public static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (Control d in All(c)) yield return d;
+            }
+        }
+
+        public static T Find<T>(Control parent, string name = null) where T : Control
+        {
+            return All(parent).OfType<T>().First(c => name == null || c.Name == name);
         }
 
         /// <summary>
