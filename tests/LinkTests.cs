@@ -61,6 +61,7 @@ namespace Tests
             SyncResult w = Sync.Write(link.Conn, Items(map, "COMMAND"), 9);
             Assert.Equal(-1, w.ErrType);
             Assert.Contains("TIMEOUT/NACK WRITE", w.ErrMessage);
+            link.Panel.WaitFor(l => l.StartsWith("<< 09-16-64-07-08-00-0F-00"), 5, 2);
             Assert.Equal(2, link.Panel.Lines.Count(l => l.StartsWith("<< 09-16-64-07-08-00-0F-00")));
         }
 
@@ -98,7 +99,7 @@ namespace Tests
             Assert.Null(r.ErrMessage);
             map.CurrentID = 5;
             Assert.Equal(1005, XMapUtils.GetSystemInfoByParamID(map, "Identify0002").GetItemIntValue());
-            Assert.Contains(link.Panel.Lines, l => l.StartsWith("<< 00-16-64-08-08-04-15-10"));
+            link.Panel.WaitFor(l => l.StartsWith("<< 00-16-64-08-08-04-15-10"), 5);
         }
 
         [Fact]

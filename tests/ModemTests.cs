@@ -33,14 +33,14 @@ namespace Tests
                 ModemConnection modem = Watch(new ModemConnection("COM7", 9600, "100"));
                 modem.MainParameters = new MainParameters(0, 0, 0, null, new QSoft.QXml(settings), null, "");
                 Assert.True(modem.Connect());
-                Assert.Contains("AT> ATDT100", modemPanel.Lines);
+                modemPanel.WaitFor(l => l == "AT> ATDT100", 5);
                 ProtocolloA4 a4 = new ProtocolloA4(modem, 170);
                 Assert.Equal(SendStatus.OK, a4.InviaPacchettoBelmeVio(new PacchettoBelmeVio(170, 0x0002, (byte)4)));
                 ReciveStatus st;
                 Assert.Equal(new byte[] { 0, 0, 2, 0xE8, 0x03, 0, 0 }, a4.RiceviPacchettoBelmeVio(out st).Data);
                 Assert.True(modem.Disconnect());
                 Assert.Equal(new[] { TipoEvento.CALL, TipoEvento.DISCONNECT }, events.ToArray());
-                Assert.Contains("AT> ATH", modemPanel.Lines);
+                modemPanel.WaitFor(l => l == "AT> ATH", 5);
 
                 Assert.False(Watch(new ModemConnection("COM7", 9600, "200")).Connect());
                 Assert.False(Watch(new ModemConnection("COM7", 9600, "300")).Connect());
@@ -57,6 +57,7 @@ namespace Tests
                 ModemConnection modem = Watch(new ModemConnection("COM7", 9600, "100", false, true));
                 Assert.True(modem.Connect());
                 Assert.Equal(new[] { TipoEvento.CALL, TipoEvento.DISCONNECT, TipoEvento.RECALL }, events.ToArray());
+                modemPanel.WaitFor(l => l == "AT> ATD100", 5, 2);
                 Assert.Equal(2, modemPanel.Lines.Count(l => l == "AT> ATD100"));
                 modem.Disconnect();
             }
@@ -70,8 +71,8 @@ namespace Tests
                 ModemConnection modem = Watch(new ModemConnection("COM7", 9600, "100", true, false));
                 Assert.True(modem.Connect());
                 Assert.Contains(TipoEvento.WAIT_RECALL, events.ToArray());
-                Assert.Contains(modemPanel.Lines, l => l.StartsWith("<< AA-16-30-01-03"));
-                Assert.Contains("AT> ATA", modemPanel.Lines);
+                modemPanel.WaitFor(l => l.StartsWith("<< AA-16-30-01-03"), 5);
+                modemPanel.WaitFor(l => l == "AT> ATA", 5);
                 Assert.True(modem.IsConnected);
                 modem.Disconnect();
             }

@@ -150,10 +150,10 @@ namespace Tests
             get { lock (lines) return lines.ToArray(); }
         }
 
-        public void WaitFor(Func<string, bool> match, int seconds)
+        public void WaitFor(Func<string, bool> match, int seconds, int count = 1)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
-            while (!Lines.Any(match))
+            while (Lines.Count(match) < count)
             {
                 Assert.True(DateTime.Now < end, "stand-in did not print the line awaited");
                 Thread.Sleep(50);
