@@ -13,8 +13,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using CoreLib.Connections;
 
 namespace PanelStandIn
