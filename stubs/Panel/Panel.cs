@@ -65,6 +65,13 @@ namespace PanelStandIn
             Array.Copy(data, 0, mem, address, data.Length);
         }
 
+        private static byte[] Slice(byte[] mem, long address, long count)
+        {
+            byte[] data = new byte[count];
+            Array.Copy(mem, address, data, 0, count);
+            return data;
+        }
+
         /// <summary>
         /// Each CRCMAP item holds the CRC of its block's sections' bytes, low byte first as a U16
         /// item reads it.
@@ -73,7 +80,7 @@ namespace PanelStandIn
         {
             foreach (var block in crcSections.GroupBy(s => s.CrcBlock))
             {
-                byte[] bytes = block.SelectMany(s => mem.Skip((int)s.Address).Take((int)s.Len)).ToArray();
+                byte[] bytes = block.SelectMany(s => Slice(mem, s.Address, s.Len)).ToArray();
                 if (crcItemAddress.ContainsKey(block.Key))
                     Store(mem, crcItemAddress[block.Key], BitConverter.GetBytes(PacchettoA4.GetA4CRC(bytes, 0, bytes.Length)));
             }
@@ -115,7 +122,7 @@ namespace PanelStandIn
 
         private PacchettoA4 Read(int panel, int address, int count)
         {
-            byte[] data = Memory(panel).Skip(address).Take(count).ToArray();
+            byte[] data = Slice(Memory(panel), address, count);
             if (panel == 0)
             {
                 PacchettoBelmeVio reply = new PacchettoBelmeVio(0, address, data);
