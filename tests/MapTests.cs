@@ -58,18 +58,22 @@ namespace Tests
             Env.Init();
             string file = Path.GetTempFileName();
             File.WriteAllText(file, string.Join("\n",
+                "DESCRIPTION=Orfana",
                 "[GOOD]", "TYPE=DATA", "ADDR_BASE=0x10", "FRAME_LEN=2", "ITEM_0=A;a;GoodA;;U8", "ITEM_1=B;b;GoodB;;U8",
                 "[GAP]", "TYPE=DATA", "ADDR_BASE=0x20", "FRAME_LEN=4", "ITEM_0=C;c;GapC;;U16", "ITEM_3=D;d;GapD;;U8",
                 "[WIDE]", "TYPE=BIT", "ADDR_BASE=0x30", "FRAME_LEN=1", "ITEM_0=E;e;WideE;;4", "ITEM_4=F;f;WideF;;4", "ITEM_8=G;g;WideG;;1",
-                "[LAST]", "TYPE=DATA", "ADDR_BASE=0x40", "FRAME_LEN=1", "ITEM_0=H;h;LastH;;U8"));
+                "[LAST]", "TYPE=DATA", "ADDR_BASE=0x40", "FRAME_LEN=1", "ITEM_0=H;h;LastH;;U8",
+                "[TAIL]", "TYPE=DATA", "ADDR_BASE=0x50", "FRAME_LEN=1", "ITEM_0=I;i;TailI;;U8", "ITEM_1=J;j;TailJ;;U8"));
             BelmevioMap map = new BelmevioMap(file);
             Assert.NotNull(map.GetSectionByName("GOOD"));
             Assert.Null(map.GetSectionByName("GAP"));
             Assert.Null(map.GetSectionByName("WIDE"));
             Assert.NotNull(map.GetSectionByName("LAST"));
+            Assert.Null(map.GetSectionByName("TAIL"));
             string log = Env.ReadShared(Path.Combine(Env.LogFolder, "mapreader.log"));
             Assert.Contains("Item 3 non atteso. Atteso = 2", log);
             Assert.Contains("Item 8 fuori range. Atteso max 8", log);
+            Assert.Contains("Sezione non definita per il parametro", log);
         }
 
         [Fact]
@@ -110,6 +114,12 @@ namespace Tests
             Assert.Equal("ESTESO", proto.GetCmbItem().valore);
             proto.SetItemBitValue(0, true);
             Assert.Equal(3, proto.GetItemIntValue());
+            Assert.Equal(7, retry.MaxVal);
+
+            // A negative value is stored as two's complement.
+            MapItem shift = XMapUtils.GetRulesParamByParamID(map, 0, "SectRule0002");
+            shift.SetItemIntValue(-300);
+            Assert.Equal(new byte[] { 0xD4, 0xFE }, shift.Bitmap.ToByteArray());
 
             MapItem loops = XMapUtils.GetCentralParamByParamID(map, "CenParam0016");
             loops.SetItemIntValue(2);

@@ -168,6 +168,9 @@ namespace Tests
             Assert.Equal(4, bits.IntValue);
             flag.UnSet();
             Assert.False(flag.Get());
+            CoreLib.EEProm.BITMAP16 register = new CoreLib.EEProm.BITMAP16 { IntValue = 0x1200 };
+            new FlagContainer(register, CoreLib.EEProm.BITMAP8_FLAGS._BIT2, "bit 2").Set();
+            Assert.Equal(0x1204, register.IntValue);
 
             byte high, low;
             NIBBLE.GetNibble(NIBBLE.SetNibble(3, 10), out high, out low);

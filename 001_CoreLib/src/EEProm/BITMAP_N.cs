@@ -268,7 +268,7 @@ namespace CoreLib.EEProm {
 						o.bitmap[a] = 1;
 				}
 				else
-					o.bitmap[a] = 0;
+					o.bitmap[a] = bitmap[a];
 			}
 			return o;
 		}
@@ -351,6 +351,8 @@ namespace CoreLib.EEProm {
 		/// Converte un int preso in input nella rappresentazione data da questo oggetto
 		/// </summary>
 		public BITMAP_N FromInt(int valore) {
+			if (valore < 0)
+				return FromLong(valore);
 			for (int a = 0;a < nbit;a++) {
 				bitmap[a] = (byte)(valore % 2);
 				valore = valore / 2;

@@ -148,8 +148,8 @@ namespace CoreLib.IniMap
                 {
                     i.rangeMode = true;
                     i.minVal = 0;
-                    // The upper bound is 2^bitLen. For example, bitLen 3 gives 0..8.
-                    i.maxVal = (long)Math.Pow(2, i.bitLen);
+                    // The upper bound is 2^bitLen - 1. For example, bitLen 3 gives 0..7.
+                    i.maxVal = (long)Math.Pow(2, i.bitLen) - 1;
                 }
             }
             return i;

@@ -81,8 +81,9 @@ namespace CoreLib.IniMap
                         this.processCurrenteLine();
                     }
                 }
-                // The last section has no following "[" line to close it, so it is added here.
-                if (this.currentMapSection != null)
+                // The last section has no following "[" line to close it, so it is added here,
+                // unless skipSection dropped it.
+                if (this.currentMapSection != null && !this.skipSection)
                 {
                     this.mapSections.Add(this.currentMapSection);
                 }
@@ -172,10 +173,11 @@ namespace CoreLib.IniMap
 
         private void processCurrenteLine()
         {
-            // A key line before any header is logged, but it is still processed below.
+            // A key line before any header is logged and left.
             if (this.currentMapSection == null && !this.isSectionLine())
             {
                 this.logErr(this.getRowLog("Sezione non definita per il parametro"));
+                return;
             }
 
             if (!this.isSectionLine() && this.skipSection)
