@@ -36,6 +36,11 @@ namespace Tests
             Assert.Equal(1000, XMapUtils.GetSystemInfoByParamID(map, "Identify0002").GetItemIntValue());
             Assert.Contains(r.Items, i => i.LogicId == "Identify0002");
             Assert.Contains(0, r.Progress);
+
+            // Reads queued together are all served.
+            var all = new CountdownEvent(3);
+            Ui.Run(() => { for (int i = 0; i < 3; i++) link.Conn.RequestRead(Items(map, "SYSTEM_INFO"), 0, map, (t, m) => { }, res => all.Signal()); });
+            Assert.True(all.Wait(TimeSpan.FromSeconds(20)));
         }
 
         [Fact]
@@ -80,13 +85,23 @@ namespace Tests
             XMapUtils.SetCentralStringAsString(other, 0, "ALTRA");
             Assert.True(Sync.Write(link.Conn, Items(other, "STRINGS_CENTRAL"), 0).Done);
             Assert.Contains("STRINGS_CENTRAL", Diff(map).Select(i => i.SectionID));
+
+            // Another panel's CRCs are compared with that panel's copy, whatever CurrentID is.
+            BelmevioMap fifth = Env.NewMap();
+            parameters = fifth.GetRealSections().Where(s => s.TypeMode == MapSection.TMode.PARAMETER).SelectMany(s => s.Items).ToArray();
+            fifth.CurrentID = 5;
+            XMapUtils.SetActiveZone(fifth, 12, 1, true);
+            fifth.CurrentID = 0;
+            Assert.True(Sync.Write(link.Conn, parameters, 5).Done);
+            XMapUtils.SetCentralStringAsString(fifth, 5, "QUINTA");
+            Assert.Equal(new[] { "CENTRAL PARAMETERS", "CENTRAL PARAMETERS FLG", "STRINGS_CENTRAL" }, Diff(fifth, 5).Select(i => i.SectionID).Distinct().OrderBy(n => n));
         }
 
-        private MapItem[] Diff(BelmevioMap map)
+        private MapItem[] Diff(BelmevioMap map, int panel = 0)
         {
             MapItem[] diff = null;
             var done = new ManualResetEventSlim();
-            Ui.Run(() => link.Conn.GetCRCDiffItem(map, 0, (t, m) => done.Set(), items => { diff = items; done.Set(); }));
+            Ui.Run(() => link.Conn.GetCRCDiffItem(map, panel, (t, m) => done.Set(), items => { diff = items; done.Set(); }));
             Assert.True(done.Wait(TimeSpan.FromSeconds(60)));
             return diff;
         }

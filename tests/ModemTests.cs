@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using CoreLib.CentraleLIB;
 using CoreLib.Connections;
@@ -89,6 +90,14 @@ namespace Tests
                 modem.EndWaitCall();
                 Assert.Equal(new[] { TipoEvento.WAIT_CALL, TipoEvento.CALL_FOUND, TipoEvento.CONNECT, TipoEvento.DISCONNECT }, events.ToArray());
             }
+
+            // On a port that cannot be opened it tries again every 500 ms, and keeps no program alive.
+            ModemConnection nowhere = Watch(new ModemConnection("COM0", 9600, "100"));
+            nowhere.StartCallListener();
+            Thread.Sleep(1200);
+            Assert.True(((Thread)typeof(ModemConnection).GetField("th_wait_call", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(nowhere)).IsBackground);
+            nowhere.EndWaitCall();
+            lock (events) Assert.InRange(events.Count(t => t == TipoEvento.ERROR), 1, 4);
         }
     }
 
@@ -99,8 +108,9 @@ namespace Tests
         {
             using (new StandIn("--tcp", "47611"))
             {
-                TcpConnection tcp = new TcpConnection("127.0.0.1", 47611);
+                TcpConnection tcp = new TcpConnection("127.0.0.1", 47611, 2000, 300);
                 Assert.True(tcp.Connect());
+                Assert.Equal(2000, tcp.SendTimeout);
                 ProtocolloA4 a4 = new ProtocolloA4(tcp);
                 Assert.Equal(SendStatus.OK, a4.InviaPacchettoBelmeVio(new PacchettoBelmeVio(0, 0x0002, (byte)4)));
                 ReciveStatus st;
@@ -110,12 +120,15 @@ namespace Tests
                 Assert.Equal(1000, System.BitConverter.ToInt32(reply.Data, 0));
 
                 // Nothing asked, nothing comes: the link's receive timeout passes.
-                tcp.ReciveTimeout = 300;
+                Assert.Equal(300, tcp.ReciveTimeout);
                 Assert.Equal(PacchettoA4.CmdCode.NULL, a4.RiceviPacchettoBelmeVio(out st).Cmd);
                 Assert.Equal(ReciveStatus.RECIVE_TIMEOUT, st);
                 a4.EndConnection();
                 Assert.False(a4.isConnected());
                 Assert.Equal(SendStatus.NOT_CONNECTED, a4.InviaPacchettoBelmeVio(new PacchettoBelmeVio(0, 0, (byte)1)));
+                Assert.True(tcp.Connect());
+                Assert.Equal(300, tcp.ReciveTimeout);
+                tcp.Disconnect();
             }
         }
     }

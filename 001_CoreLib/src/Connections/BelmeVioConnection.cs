@@ -136,7 +136,7 @@ namespace CoreLib.Connections
                     foreach (MapItem item in result)
                     {
                         string crcKey = item.LogicId;
-                        ushort crcValue = (ushort)item.GetItemIntValue();
+                        ushort crcValue = (ushort)item.MultiBitmap.GetBitMapAt(nCentrale).IntValue;
                         // A repeated LogicId makes Add throw inside the UI callback, and onEnd is
                         // then never called.
                         crcCentrale.Add(crcKey, crcValue);
@@ -209,6 +209,8 @@ namespace CoreLib.Connections
                                 // Requests are served in the order they were queued.
                                 xdata = syncaData[0];
                                 syncaData.RemoveAt(0);
+                                // One signal may stand for several requests: the rest are served next.
+                                if (syncaData.Count > 0) dataMutex.Set();
                             }
                         }
 

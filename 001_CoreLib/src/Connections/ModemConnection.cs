@@ -331,6 +331,8 @@ namespace CoreLib.Connections
         {
             th_wait_call = new Thread(WaitCall);
             th_wait_call.Name = "th_wait_call";
+            // A background thread: a listener blocked in ReadLine does not keep the program alive.
+            th_wait_call.IsBackground = true;
             th_wait_call.Start();
         }
 
@@ -372,8 +374,8 @@ namespace CoreLib.Connections
                         serial.Close();
                         Thread.Sleep(500);                       
                     }
-                    serial.Open();
                     first_tentative = false;
+                    serial.Open();
                     // No timeout: the read blocks until the modem sends a line, which may take
                     // indefinitely long while idle.
                     serial.ReadTimeout = -1; //In ricezione è come non mettere il timeout

@@ -58,6 +58,8 @@ namespace CoreLib.Connections
                 Console.WriteLine("Connessione TCP in corso a {0}:{1}", host,port);
                 // Blocks until the connection succeeds or fails, and failures return false after
                 // printing to the console.
+                tcp.SendTimeout = sendTimeout;
+                tcp.ReceiveTimeout = reciveTimeout;
                 tcp.Connect(host, port);
 
                 return true;
@@ -92,8 +94,8 @@ namespace CoreLib.Connections
                         tcp.Close();
                     }
                     catch { }
-                    // A closed TcpClient cannot connect again, so a fresh one is made. Timeouts
-                    // set on the old client do not carry over.
+                    // A closed TcpClient cannot connect again, so a fresh one is made. Connect
+                    // gives it the stored timeouts.
                     tcp = new TcpClient();
                 }
                 return true;
@@ -123,12 +125,12 @@ namespace CoreLib.Connections
             get
             {
                 // Reads the current client, so after Disconnect this gives the new client's
-                // default value.
+                // default value until Connect.
                 return tcp.ReceiveTimeout;
             }
             set
             {
-                tcp.ReceiveTimeout = value;
+                tcp.ReceiveTimeout = reciveTimeout = value;
             }
         }
 
@@ -143,7 +145,7 @@ namespace CoreLib.Connections
             }
             set
             {
-                tcp.SendTimeout = value;
+                tcp.SendTimeout = sendTimeout = value;
             }
         }
 
