@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -88,16 +89,22 @@ namespace Tests
                 xMapTimeCtrl time = new xMapTimeCtrl(start);
                 form.Controls.Add(time);
                 Assert.Equal(2m, Ui.Find<MetroNumericUpDown>(time, "numH").Value);
+                time.ValueChanged += (s, e) => changedItem = s;
+                map.Modified = false;
                 Ui.Find<MetroNumericUpDown>(time, "numM").Value = 30;
                 Assert.Equal(150, start.GetItemIntValue());
+                Assert.Same(start, changedItem);
+                Assert.True(map.Modified);
 
                 MapItem serial = XMapUtils.GetSystemInfoByParamID(map, "Identify0002");
                 serial.Bitmap.FromByteArray(new byte[] { 4, 3, 2, 1 }, 0);
                 xMapCodeControl code = new xMapCodeControl(serial);
                 form.Controls.Add(code);
                 Assert.Equal("1", Ui.Find<MetroTextBox>(code, "txtC1").Text);
+                code.ValueChanged += (s, e) => changedItem = s;
                 Ui.Find<MetroTextBox>(code, "txtC4").Text = "9";
                 Assert.Equal(new byte[] { 9, 3, 2, 1 }, serial.Bitmap.ToByteArray());
+                Assert.Same(serial, changedItem);
 
                 xMapControl untranslated = new xMapComboControl(map.GetSectionByName("WIZARD").Items[1]);
                 Assert.Equal("Tipo di impianto", untranslated.MapLabel);
@@ -156,6 +163,27 @@ namespace Tests
                 Ui.Find<Button>(phones, "btnWrite").PerformClick();
                 Assert.Equal(3, requested.Length);
                 Assert.All(requested, i => Assert.Equal(2, i.RepeatId));
+
+                // One group of a repeated section, block by block.
+                ctrlMapContainer options = new ctrlMapContainer(map.GetSectionByName("COMMUNICATOR2"), 1);
+                form.Controls.Add(options);
+                options.RequestRead += (s, e) => requested = (MapItem[])s;
+                NumericUpDown optionRepeat = Ui.Find<NumericUpDown>(options, "numRepeat");
+                Assert.Equal(3m, optionRepeat.Maximum);
+                optionRepeat.Value = 1;
+                Assert.True(Ui.Find<Button>(options, "btnRead").Visible && Ui.Find<Button>(options, "btnWrite").Visible);
+                Assert.Equal(2, Ui.All(options).OfType<xMapControl>().Count());
+                Ui.Find<Button>(options, "btnRead").PerformClick();
+                Assert.Equal(new[] { "Communicator2_0008", "Communicator2_0009" }, requested.Select(i => i.LogicId));
+                Assert.All(requested, i => Assert.Equal(1, i.RepeatId));
+
+                // Items with G= and no group names: each block's editors once, stacked.
+                string file = Path.GetTempFileName();
+                File.WriteAllText(file, string.Join("\n", "[PAIRS]", "TYPE=DATA", "ADDR_BASE=0x10", "FRAME_LEN=4", "REPEATED=2", "ITEM_0=A;a;PairA;;U8;G=0", "ITEM_1=B;b;PairB;;U8;G=1"));
+                ctrlMapContainer pairs = new ctrlMapContainer(new BelmevioMap(file).GetSectionByName("PAIRS"));
+                form.Controls.Add(pairs);
+                xMapControl[] editors = Ui.All(pairs).OfType<xMapControl>().ToArray();
+                Assert.Equal(new[] { 0, editors[0].Height }, editors.Select(c => c.Top));
 
                 info = new ctrlMapContainer(map.GetSectionByName("SYSTEM_INFO"));
                 form.Controls.Add(info);
@@ -239,6 +267,7 @@ namespace Tests
                 button.Text = "altro";
                 Assert.Equal("Scrivi", button.Text);
                 Assert.Equal("Leggi", new xLabel("btnRead").Text);
+                Assert.Equal("Leggi differenze", new xLabel("btnReadDiff").Text);
                 Assert.Equal("Leggi", new xTile { Name = "btnRead" }.Text);
                 xGroupBox group = new xGroupBox { Text = "Zone" };
                 group.Name = "grpZone";
@@ -246,9 +275,19 @@ namespace Tests
                 Assert.Equal("Zone", group.Text);
 
                 xNumericUD numeric = new xNumericUD { Maximum = 10 };
+                int changes = 0;
+                numeric.ValueChanged += (s, e) => changes++;
                 numeric.Value = 5;
-                Assert.Equal("5", Ui.Find<MetroTextBox>(numeric).Text);
+                MetroTextBox typed = Ui.Find<MetroTextBox>(numeric);
+                Assert.Equal("5", typed.Text);
                 Assert.Throws<ArgumentOutOfRangeException>(() => numeric.Value = 11);
+                Raise(Ui.Find<MetroButton>(numeric, "btnUp"), "OnClick");
+                Assert.Equal("6", typed.Text);
+                Raise(Ui.Find<MetroButton>(numeric, "metroButton1"), "OnClick");
+                typed.Text = "10";
+                Raise(Ui.Find<MetroButton>(numeric, "btnUp"), "OnClick");
+                Assert.Equal(10m, numeric.Value);
+                Assert.Equal(4, changes);
 
                 MetroNumericUpDown metro = new MetroNumericUpDown();
                 Assert.Equal(MetroPaintNumericUpDown.BackColorNormal(MetroThemeStyle.Light), metro.BackColor);

@@ -39,6 +39,7 @@ namespace xControls.ctrl
         {
             InitializeComponent();
             nud = new NumericUpDown();
+            nud.ValueChanged += (s, e) => { if (ValueChanged != null) ValueChanged(this, e); };
         }
         protected NumericUpDown nud = new NumericUpDown();
 
@@ -48,6 +49,24 @@ namespace xControls.ctrl
             // backspace.
             if (e.KeyChar < '0' || e.KeyChar > '9')
                 e.Handled = true;
+        }
+
+        private void txt_TextChanged(object sender, EventArgs e)
+        {
+            // Text that is a number within Minimum..Maximum becomes the value; other text is left.
+            decimal v;
+            if (decimal.TryParse(txt.Text, out v) && v >= Minimum && v <= Maximum)
+                nud.Value = v;
+        }
+
+        private void btnUp_Click(object sender, EventArgs e)
+        {
+            Value = Math.Min(Maximum, Value + Increment);
+        }
+
+        private void btnDown_Click(object sender, EventArgs e)
+        {
+            Value = Math.Max(Minimum, Value - Increment);
         }
 
         protected override void Dispose(bool disposing)
@@ -77,6 +96,7 @@ namespace xControls.ctrl
             this.txt.TabIndex = 0;
             this.txt.Text = "metroTextBox1";
             this.txt.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.txt_KeyPress);
+            this.txt.TextChanged += new System.EventHandler(this.txt_TextChanged);
             // 
             // btnUp
             // 
@@ -87,6 +107,7 @@ namespace xControls.ctrl
             this.btnUp.TabIndex = 1;
             this.btnUp.Text = "↑";
             this.btnUp.TextAlign = System.Drawing.ContentAlignment.TopCenter;
+            this.btnUp.Click += new System.EventHandler(this.btnUp_Click);
             // 
             // metroButton1
             // 
@@ -97,6 +118,7 @@ namespace xControls.ctrl
             this.metroButton1.TabIndex = 2;
             this.metroButton1.Text = "↓";
             this.metroButton1.TextAlign = System.Drawing.ContentAlignment.TopCenter;
+            this.metroButton1.Click += new System.EventHandler(this.btnDown_Click);
             // 
             // xNumericUD
             // 

@@ -116,6 +116,7 @@ namespace xControls.mapCtrl
             // The bytes are written last box first, the reverse of the Refresh layout, so a reload
             // shows the same digits in the same boxes.
             this.mItem.Bitmap.FromByteArray(new Byte[]{p,q,r,d},0);
+            this.OnValueChanged();
             // Each box holds one character, so a change in boxes 1 to 3 moves to the next box and
             // selects its text. The next keystroke then replaces that digit.
             if (sender == txtC1) { txtC2.SelectNextControl(this.txtC2, true, false, false, false); txtC2.SelectAll(); }

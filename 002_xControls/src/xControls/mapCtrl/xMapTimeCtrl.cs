@@ -96,6 +96,7 @@ namespace xControls.mapCtrl
             int ss = h * 60 + m;
 
             mItem.SetItemIntValue(ss);
+            OnValueChanged();
         }
         #endregion
     }

@@ -108,31 +108,38 @@ namespace belmeVio.Controls.Containers
             }
             else
             {  
-                htPanelRepeat = new Dictionary<int, Control>();
-                numRepeat.Visible = true;
-                var gItem = mS.GetItemsByRepeatedGroup();
-                // A non-null Tag marks repeated mode. doRead and the write handler rely on it to
-                // limit requests to the selected block.
-                numRepeat.Tag = gItem;
-                // The range spans the first and last block numbers as the dictionary enumerates
-                // them. First throws if the section yields no blocks.
-                int minSelect = gItem.Keys.First();
-                // Minimum is set before Value because a Value outside Minimum..Maximum throws.
-                numRepeat.Minimum = minSelect;
-                numRepeat.Maximum = gItem.Keys.Last();
-                numRepeat.Value = minSelect;
-                // The first view is built before ValueChanged is hooked, so setting Value above
-                // does not trigger a second build.
-                if (mS.Groups.Count == 0)
-                {
-                    setNoGroupPanelRepeat(minSelect, gItem);
-                    numRepeat.ValueChanged += NumRepeat_ValueChangedNoGroup;
-                }
-                else
-                {
-                    setGroupPanelRepeat(minSelect, gItem);
-                    numRepeat.ValueChanged += NumRepeat_ValueChangedGroup;
-                }
+                setRepeatPanel(mS.GetItemsByRepeatedGroup(), mS.Groups.Count == 0);
+            }
+        }
+
+        /// <summary>
+        /// One view per block number, picked with numRepeat; gItem holds each block's items by group.
+        /// </summary>
+        private void setRepeatPanel(Dictionary<int, Dictionary<int, List<MapItem>>> gItem, bool noGroup)
+        {
+            htPanelRepeat = new Dictionary<int, Control>();
+            numRepeat.Visible = true;
+            // A non-null Tag marks repeated mode. doRead and the write handler rely on it to
+            // limit requests to the selected block.
+            numRepeat.Tag = gItem;
+            // The range spans the first and last block numbers as the dictionary enumerates
+            // them. First throws if the section yields no blocks.
+            int minSelect = gItem.Keys.First();
+            // Minimum is set before Value because a Value outside Minimum..Maximum throws.
+            numRepeat.Minimum = minSelect;
+            numRepeat.Maximum = gItem.Keys.Last();
+            numRepeat.Value = minSelect;
+            // The first view is built before ValueChanged is hooked, so setting Value above
+            // does not trigger a second build.
+            if (noGroup)
+            {
+                setNoGroupPanelRepeat(minSelect, gItem);
+                numRepeat.ValueChanged += NumRepeat_ValueChangedNoGroup;
+            }
+            else
+            {
+                setGroupPanelRepeat(minSelect, gItem);
+                numRepeat.ValueChanged += NumRepeat_ValueChangedGroup;
             }
         }
 
@@ -142,6 +149,8 @@ namespace belmeVio.Controls.Containers
             groupName = mS.Groups.ToArray();
             btnRead.Click += BtnRead_Click;
             btnWrite.Click += BtnWrite_Click;
+            btnRead.Visible = true;
+            btnWrite.Visible = mS.Mode == MapSection.SMode.READWRITE;
             if (mS.Mode == MapSection.SMode.READONLY)
             {
                 chkAutoRead.Visible = true;
@@ -161,7 +170,8 @@ namespace belmeVio.Controls.Containers
             }
             else
             {
-                
+                // Each block shows only this group's items.
+                setRepeatPanel(subitems.GroupBy(i => i.RepeatId).ToDictionary(b => b.Key, b => new Dictionary<int, List<MapItem>> { { groupID, b.ToList() } }), true);
             }
         }
         private void NumRepeat_ValueChangedNoGroup(object sender, EventArgs e)
@@ -201,13 +211,7 @@ namespace belmeVio.Controls.Containers
                 basePanel.AutoScroll = true;
                 htPanelRepeat.Add(nr, basePanel);
                 pnlBaseContainer.Controls.Add(basePanel);
-                foreach (var groupID in gItem[nr].Keys)
-                {
-                    foreach (var sbItems in gItem[nr].Keys)
-                    {
-                        AddMapItem(basePanel, gItem[nr][sbItems].ToArray());
-                    }
-                }
+                AddMapItem(basePanel, gItem[nr].Values.SelectMany(g => g).ToArray());
             }
             pnlBaseContainer.Controls.Add(htPanelRepeat[nr]);
         }
