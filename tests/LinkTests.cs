@@ -56,6 +56,12 @@ namespace Tests
             Sync.Read(link.Conn, Items(fresh, "STRINGS_CENTRAL").Concat(Items(fresh, "CENTRAL PARAMETERS")).ToArray(), 0, fresh);
             Assert.Equal("MAGAZZINO NORD", XMapUtils.GetCentralStringAsString(fresh, 0));
             Assert.Equal(0x0102030405060708UL, XMapUtils.GetCentralParamByParamID(fresh, "CenParam0048").BitmapULongValue);
+
+            // A chunked first item followed by a distant one sends no empty packet.
+            MapItem host = XMapUtils.GetCommunicatorParamByParamID(map, 3, "Communicator3_0054");
+            MapItem ip = XMapUtils.GetCommunicatorParamByParamID(map, 3, "Communicator3_0000");
+            Assert.True(Sync.Write(link.Conn, new[] { host, ip }, 0).Done);
+            Assert.DoesNotContain(link.Panel.Lines, l => l.StartsWith("<< 00-16-64-04-"));
         }
 
         [Fact]
@@ -162,6 +168,23 @@ namespace Tests
             }
             finally
             {
+                link.Panel = new StandIn("COM9", "--offline", "9");
+            }
+
+            // A panel that goes away while linked fails the read and the write, reported as errors.
+            Assert.Null(Sync.Read(link.Conn, Items(Env.NewMap(), "SYSTEM_INFO"), 0, Env.NewMap()).ErrMessage);
+            link.Panel.Dispose();
+            try
+            {
+                BelmevioMap map = Env.NewMap();
+                Assert.Equal(-1, Sync.Read(link.Conn, Items(map, "SYSTEM_INFO"), 0, map).ErrType);
+                SyncResult w = Sync.Write(link.Conn, Items(map, "STRINGS_CENTRAL"), 0);
+                Assert.False(w.Done);
+                Assert.Equal(-1, w.ErrType);
+            }
+            finally
+            {
+                link.Conn.doDisconnect();
                 link.Panel = new StandIn("COM9", "--offline", "9");
             }
         }

@@ -93,6 +93,10 @@ namespace Tests
             serial.SetItemIntValue(77);
             map.CurrentID = 3;
             Assert.Equal(77, serial.GetItemIntValue());
+            // Its copy outlives the removal of panel 0 while another panel shares it.
+            serial.MultiBitmap.GetBitMapAt(5);
+            map.GetSectionByName("SYSTEM_INFO").removeNumeroCentrale(0);
+            Assert.Equal(77, serial.GetItemIntValue());
         }
 
         [Fact]
@@ -149,6 +153,10 @@ namespace Tests
             BITMAP8.SetNibbleTelefono(tel, "0123");
             Assert.Equal(new byte[] { 0x10, 0x32, 0xFF }, tel);
             Assert.Equal("0123  ", BITMAP8.GetNibbleTelefono(tel));
+            BITMAP8.SetNibbleTelefono(tel, "1P*#");
+            Assert.Equal("1P*#  ", BITMAP8.GetNibbleTelefono(tel));
+            BITMAP8.SetNibbleTelefono(tel, "01234567");
+            Assert.Equal("012345", BITMAP8.GetNibbleTelefono(tel));
 
             byte[] code = new byte[3];
             BITMAP8.SetNibbleCode(code, "12P");

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using CoreLib.CentraleLIB;
@@ -43,7 +45,9 @@ namespace Tests
                 Assert.Equal(new[] { TipoEvento.CALL, TipoEvento.DISCONNECT }, events.ToArray());
                 modemPanel.WaitFor(l => l == "AT> ATH", 5);
 
-                Assert.False(Watch(new ModemConnection("COM7", 9600, "200")).Connect());
+                ModemConnection busy = Watch(new ModemConnection("COM7", 9600, "200"));
+                Assert.False(busy.Connect());
+                Assert.False(busy.IsConnected);
                 Assert.False(Watch(new ModemConnection("COM7", 9600, "300")).Connect());
                 Assert.Contains(TipoEvento.BUSY, events.ToArray());
                 Assert.Contains(TipoEvento.NO_CARRIER, events.ToArray());
@@ -76,6 +80,15 @@ namespace Tests
                 modemPanel.WaitFor(l => l == "AT> ATA", 5);
                 Assert.True(modem.IsConnected);
                 modem.Disconnect();
+            }
+
+            // A refused call-back hangs up and closes the port.
+            using (StandIn modemPanel = new StandIn("COM7", "--modem", "--number", "100", "--offline", "0"))
+            {
+                ModemConnection modem = new ModemConnection("COM7", 9600, "100", true, false);
+                Assert.False(modem.Connect());
+                Assert.False(modem.IsConnected);
+                modemPanel.WaitFor(l => l == "AT> ATH", 5);
             }
         }
 
@@ -130,6 +143,24 @@ namespace Tests
                 Assert.Equal(300, tcp.ReciveTimeout);
                 tcp.Disconnect();
             }
+
+            // After the peer dropped the link, Disconnect lets the next Connect succeed.
+            TcpListener peer = new TcpListener(IPAddress.Loopback, 0);
+            peer.Start();
+            TcpConnection dropped = new TcpConnection("127.0.0.1", ((IPEndPoint)peer.LocalEndpoint).Port, 2000, 300);
+            Assert.True(dropped.Connect());
+            peer.AcceptTcpClient().Close();
+            ProtocolloA4 link = new ProtocolloA4(dropped);
+            for (int i = 0; i < 20 && dropped.IsConnected; i++)
+            {
+                link.InviaPacchettoBelmeVio(new PacchettoBelmeVio(0, 0, (byte)1));
+                Thread.Sleep(100);
+            }
+            Assert.False(dropped.IsConnected);
+            dropped.Disconnect();
+            Assert.True(dropped.Connect());
+            dropped.Disconnect();
+            peer.Stop();
         }
     }
 }

@@ -99,7 +99,7 @@ namespace Tests
             Assert.Equal("Rivelatore infrarosso da esterno", lng.TranslateSensorDescription(1, 2));
             Assert.Equal("", lng.TranslateSensorDescription(2, 0));
             Assert.StartsWith("Rivelatore volumetrico", lng.TranslateSensorLongDescription(1));
-            Assert.EndsWith("pir", lng.TranslateSensorProductLink(1));
+            Assert.Equal("https://example.invalid/prodotto?id=pir", lng.TranslateSensorProductLink(1));
             Assert.EndsWith("pir.pdf", lng.TranslateSensorManualLink(1));
         }
 
@@ -138,6 +138,7 @@ namespace Tests
             Assert.Empty(Utils.DictIntByteArrayFromString("1:AQ==#x:AQ=="));
             Assert.Equal("\"a\\\"b\": \"c\" ", Utils.ToJSonString("a\"b", "[c]"));
             Assert.Equal("\"n\": 5", Utils.ToJSonInt("n", 5));
+            Assert.Equal("\"path\": \"C:\\\\dati\" ", Utils.ToJSonString("path", @"C:\dati"));
         }
 
         [Fact]

@@ -27,7 +27,8 @@ namespace PanelStandIn
 
         /// <summary>
         /// The map tells where the CRC blocks, CRCMAP, COMMAND, MODBUS and SYSTEM_INFO items lie.
-        /// Panels listed in offline give a ticket for a read and never fill its slot, and refuse writes.
+        /// Panels listed in offline give a ticket for a read and never fill its slot, and refuse writes
+        /// and call-back requests.
         /// </summary>
         public Panel(string mapFile, IEnumerable<int> offline)
         {
@@ -110,6 +111,7 @@ namespace PanelStandIn
                     case PacchettoA4.CmdCode.ASK:
                         return new PacchettoA4(pc, PacchettoA4.CmdCode.DataInfo, (byte)panel);
                     case PacchettoA4.CmdCode.Req_CBACK:
+                        if (offline.Contains(panel)) return PacchettoA4.NACK(pc);
                         CallbackRequested = true;
                         return PacchettoA4.ACK(pc);
                     case PacchettoA4.CmdCode.CmdBYE:

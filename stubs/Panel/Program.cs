@@ -3,7 +3,8 @@
 // --modem puts a Hayes-style modem in front of it. Each frame and AT line it gets is printed.
 //   --map FILE          the panel's memory map (required)
 //   --port PATH | --tcp PORT
-//   --offline N         networked panel N gives tickets but never answers (repeatable)
+//   --offline N         networked panel N gives tickets but never answers, and refuses writes and
+//                       call-backs (repeatable)
 //   --modem --number N  the modem calls the panel on N; --busy N answers BUSY for N
 //   --answering-machine the panel answers only a call made within 30 s of hanging up
 //   --incoming-call     the panel calls at start: RING until ATA

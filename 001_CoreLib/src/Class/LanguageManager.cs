@@ -129,8 +129,8 @@ namespace CoreLib.Class
                             continue;
                         }
 
-                        // Everything after the first '=' is the value; later '=' signs are
-                        // dropped, so "a=b=c" stores "bc".
+                        // Everything after the first '=' is the value, later '=' signs included,
+                        // so "a=b=c" stores "b=c".
                         string[] tmp = line.Trim().Split('=');
                         if (tmp.Length > 1)
                         {
@@ -138,7 +138,7 @@ namespace CoreLib.Class
                             string rest = "";
                             for (int i = 1; i < tmp.Length; i++)
                             {
-                                rest = rest + tmp[i];
+                                rest = rest + (i > 1 ? "=" : "") + tmp[i];
                             }
 
                             key = key.Trim();
@@ -306,7 +306,7 @@ namespace CoreLib.Class
                             string rest = "";
                             for (int i = 1; i < tmp.Length; i++)
                             {
-                                rest = rest + tmp[i];
+                                rest = rest + (i > 1 ? "=" : "") + tmp[i];
                             }
 
                             key = key.Trim();

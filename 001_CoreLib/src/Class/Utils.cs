@@ -75,8 +75,7 @@ namespace CoreLib.Class
         #region Utilty funzioni JSON
         public static string ToJSonString(string key, string value)
         {
-            // A trailing space follows the closing quote. Backslashes and control characters are
-            // not escaped.
+            // A trailing space follows the closing quote. Control characters are not escaped.
             return "\"" + SafeJSonString(key) + "\": \"" + SafeJSonString(value) + "\" ";
         }
 
@@ -89,7 +88,7 @@ namespace CoreLib.Class
         {
             // Brackets and braces are removed rather than escaped, so the text is altered, not
             // just quoted.
-            return str.Replace("\"", "\\\"").Replace("[","").Replace("]","").Replace("{","").Replace("}","");
+            return str.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("[","").Replace("]","").Replace("{","").Replace("}","");
         }
         #endregion
 

@@ -414,6 +414,13 @@ namespace CoreLib.Connections
                                 xdata.addAsyncToken(toReadToken);
                                 log.logDebug(LogSource.CONNECTION, "ricevuto token di risposta asincrona. tickID: {0}",new string[] {toReadToken.ToString()});
                             }
+                            // A reply in error fails the read, so no item goes missing unnoticed.
+                            if (rcStatus != ReciveStatus.OK)
+                                throw new Exception("READ ERROR: rs=" + rcStatus);
+                        }
+                        else
+                        {
+                            throw new Exception("SEND ERROR READ: ss=" + stSend);
                         }
                     }
                     else if(demoMode)
@@ -684,10 +691,10 @@ namespace CoreLib.Connections
                     if (isConnected())
                     {
                         SendStatus stSend = this.pa4.InviaPacchettoBelmeVio(pck);
-                        if (stSend == SendStatus.OK)
+                        // A packet that could not be sent gets the same one retry as a packet with no ACK.
                         {
-                            ReciveStatus rcStatus;
-                            PacchettoA4 pkt = this.pa4.RiceviPacchettoBelmeVio(out rcStatus);
+                            ReciveStatus rcStatus = ReciveStatus.NOT_SET;
+                            PacchettoA4 pkt = stSend == SendStatus.OK ? this.pa4.RiceviPacchettoBelmeVio(out rcStatus) : PacchettoA4.NULL(pck.Dst);
                             logRecvPack(pkt);
                             // A write counts as done only on ACK. Any other outcome is retried
                             // once after AsyncPeriodMs.
@@ -768,6 +775,7 @@ namespace CoreLib.Connections
                 connLayer.RequestRead(fakeList.ToArray(), (byte)nCentrale, xMap,
                 (errType, errMessage) => { //errore lettura centrale
                     logM.logError(LogSource.CONNECTION, "Errore lettura dati centrale {0} ", new string[] {xMap.CurrentID.ToString(), errMessage });
+                    tmrRead.Dispose();
 
                     onErr(errType, errMessage);
                 },
@@ -784,15 +792,22 @@ namespace CoreLib.Connections
                     //se e' stato richiesto l'annullamento dell'operazione di rilettura
                     if (cancOp.cancelRequested)
                     {
+                        tmrRead.Dispose();
                         onErr(-3, "SYNC_ERR_-3");
                     }
                     else if (itm != null && !itm.CurrentBitValue) //attende bit a 0
                     {
+                        tmrRead.Dispose();
                         onEnd(result);
                     }
                     else if (itm != null && itm.CurrentBitValue) //attende bit a 0
                     {
                         tmrRead.Start();
+                    }
+                    else // the reply lacks the command's status item
+                    {
+                        tmrRead.Dispose();
+                        onErr(-1, "SYNC_ERR_-1");
                     }
                 });
             };

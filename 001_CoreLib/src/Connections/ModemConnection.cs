@@ -213,6 +213,8 @@ namespace CoreLib.Connections
             else
             {
                 //bisogna dare un errore per richiamata non riuscita
+                // The line is hung up and the port closed, as after a granted request.
+                this.Disconnect();
                 return false;
             }
           
@@ -295,6 +297,11 @@ namespace CoreLib.Connections
                 Console.WriteLine("Eccezione in lettura connect con richiamata:"+ep.Message);
                 serial.ReadTimeout = timeout_normale;
                 return _connesso;
+            }
+            finally
+            {
+                // Without CONNECT the port opened for the call back is closed again.
+                if (!_connesso) { serial.ReadTimeout = timeout_normale; serial.Close(); }
             }
 
         }
@@ -533,6 +540,12 @@ namespace CoreLib.Connections
                 // Any exception, including a read timeout or a port that is already open, ends up
                 // here. It raises ERROR and returns false unless CONNECT was already seen.
                 return _connesso;
+            }
+            finally
+            {
+                // Without CONNECT the port is closed again, with its usual timeout, so the next
+                // Connect can open it.
+                if (!_connesso) { serial.ReadTimeout = timeout_normale; serial.Close(); }
             }
         }
         /// <summary>

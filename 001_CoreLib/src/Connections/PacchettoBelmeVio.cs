@@ -133,7 +133,7 @@ namespace CoreLib.Connections
             StringBuilder sb= new StringBuilder();
             sb.AppendLine("Start Address: 0x"+StartAddress.ToString("X6"));
             sb.AppendLine("Data Len: 0x"+len.ToString("X4") +" [" + len + "]");
-            sb.AppendLine("Data Total Len (addr + cmd + data) : 0x" + (len+3+1).ToString("X4") + " [" + (len+3+1) + "]");
+            sb.AppendLine("Data Total Len (addr + cmd + data) : 0x" + len.ToString("X4") + " [" + len + "]");
             sb.AppendLine("Hex value: "+BitConverter.ToString( this.ToByteArray() ));
 
             return sb.ToString();

@@ -96,11 +96,11 @@ namespace CoreLib.Connections
                 }
             }
 
-            ManagementObjectSearcher vManagementObjectSearcher = new ManagementObjectSearcher("select * from Win32_SerialPort");
-
-
             string port = "";
-            foreach (ManagementObject queryObj in vManagementObjectSearcher.Get())
+            // The searcher and its results hold native handles: both are disposed after the scan.
+            using (ManagementObjectSearcher vManagementObjectSearcher = new ManagementObjectSearcher("select * from Win32_SerialPort"))
+            using (ManagementObjectCollection ports = vManagementObjectSearcher.Get())
+            foreach (ManagementObject queryObj in ports)
             {
                 // Exceptions while reading one port, such as a missing property making ToString
                 // fail, skip only that port.

@@ -77,9 +77,9 @@ namespace CoreLib.Connections
 
             try
             {
-                // Teardown runs only while Connected is true. Otherwise the current client is kept
-                // and true is returned.
-                if (tcp != null && tcp.Connected)
+                // Teardown runs even when the peer already dropped the link, so its socket is
+                // closed too.
+                if (tcp != null)
                 {
                     try
                     {

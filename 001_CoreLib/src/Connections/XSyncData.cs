@@ -209,10 +209,11 @@ namespace CoreLib.Connections
 
 
                             // A request type other than READ or WRITE leaves tmpPack null, so the
-                            // item's bytes are never added to any packet.
+                            // item's bytes are never added to any packet. An empty collector, as
+                            // after a chunked first item, sends nothing.
                             if (tmpPack != null)
                             {
-                                reqPacs.Add(tmpPack);
+                                if (lstPoll.Count > 0) reqPacs.Add(tmpPack);
 
                                 //Reset address composto in base ai byte da recuperare per evitare di splittare
                                 //i pacchetti in svariati pacchetti per sicurezza

@@ -287,7 +287,8 @@ namespace CoreLib.EEProm
         /// <summary>
         /// Pads the text with 'F' to twice the buffer length, and 'F' encodes nibble 15. For
         /// example, "12" in a 2-byte buffer becomes "12FF". The pairs are packed as SetNibble(n2,
-        /// n1), with the first character in n1.
+        /// n1), with the first character in n1. 'P', 'W', '*' and '#' are read back as
+        /// GetNibbleTelefono writes them; characters beyond the buffer are dropped.
         /// </summary>
         public static void SetNibbleTelefono(byte[] buff, string text)
         {
@@ -297,23 +298,21 @@ namespace CoreLib.EEProm
                 text = text.Trim().PadRight(l, 'F');
 
                 int j = 0;
-                for (int i = 0; i < text.Length; i++)
-                    if (Char.IsNumber(text[i]))
+                for (int i = 0; i < text.Length && j < buff.Length; i++)
+                    if (NibbleTelefono(text[i]) >= 0)
                     {
-                        byte n1 = (byte)(text[i] - '0');
+                        byte n1 = (byte)NibbleTelefono(text[i]);
                         byte n2 = 0;
 
-                        // A pair is consumed only if the next character is a digit or 'F';
+                        // A pair is consumed only if the next character is a phone symbol or 'F';
                         // otherwise n2 stays 0 and that character is handled on the next pass.
-                        if (i + 1 < text.Length && Char.IsNumber(text[i + 1]))
-                            n2 = (byte)(text[++i] - '0');
+                        if (i + 1 < text.Length && NibbleTelefono(text[i + 1]) >= 0)
+                            n2 = (byte)NibbleTelefono(text[++i]);
                         else if ((i + 1 < text.Length) && text[i+1] == 'F')
                         {
                             n2 = 15;
                             i++;
                         }
-                        // j is not checked against the buffer length, so text longer than the
-                        // padding target can overrun.
                         buff[j++] = NIBBLE.SetNibble(n2, n1);
                     }
                     else if (text[i] == 'F')
@@ -321,8 +320,8 @@ namespace CoreLib.EEProm
                         byte n1 = 15;
                         byte n2 = 0;
 
-                        if (i + 1 < text.Length && Char.IsNumber(text[i + 1]))
-                            n2 = (byte)(text[++i] - '0');
+                        if (i + 1 < text.Length && NibbleTelefono(text[i + 1]) >= 0)
+                            n2 = (byte)NibbleTelefono(text[++i]);
                         else if (i + 1 < text.Length && text[i + 1] == 'F')
                         {
                             n2 = 15;
@@ -331,6 +330,16 @@ namespace CoreLib.EEProm
                         buff[j++] = NIBBLE.SetNibble(n2, n1);
                     }
             }
+        }
+        /// <summary>
+        /// The nibble of a digit, or of 'P', 'W', '*' and '#' (10 to 13) as GetNibbleTelefono
+        /// prints them; -1 for any other character.
+        /// </summary>
+        private static int NibbleTelefono(char c)
+        {
+            if (Char.IsNumber(c)) return c - '0';
+            int k = "PW*#".IndexOf(c);
+            return k < 0 ? -1 : 10 + k;
         }
         /// <summary>
         /// Only digits, 'P' and 'W' are printed; any other nibble (the 15 filler, for example)

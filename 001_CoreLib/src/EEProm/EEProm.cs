@@ -117,10 +117,12 @@ namespace CoreLib.EEProm
             {
                 // FileMode.Create overwrites an existing file. Any exception is reported as false
                 // instead of being thrown.
-                FileStream fs = new FileStream(fileName, FileMode.Create);
-                byte[] buffer = this.ToByteArray();
-                fs.Write(buffer, 0, buffer.Length);
-                fs.Close();
+                using (FileStream fs = new FileStream(fileName, FileMode.Create))
+                {
+                    byte[] buffer = this.ToByteArray();
+                    fs.Write(buffer, 0, buffer.Length);
+                    fs.Close();
+                }
                 return true;
             }
             catch
@@ -138,17 +140,18 @@ namespace CoreLib.EEProm
         {
             try
             {
-                FileStream fs = new FileStream(fileName, FileMode.Open);
                 ArrayList buffList = new ArrayList();
-
-                int r = 0;
-                // ReadByte returns -1 at end of stream, which ends the loop, so every value added
-                // is in 0..255.
-                while ((r = fs.ReadByte()) >= 0)
+                using (FileStream fs = new FileStream(fileName, FileMode.Open))
                 {
-                    buffList.Add(Convert.ToByte(r));
+                    int r = 0;
+                    // ReadByte returns -1 at end of stream, which ends the loop, so every value
+                    // added is in 0..255.
+                    while ((r = fs.ReadByte()) >= 0)
+                    {
+                        buffList.Add(Convert.ToByte(r));
+                    }
+                    fs.Close();
                 }
-                fs.Close();
                 byte[] buffer = (byte[])buffList.ToArray(typeof(byte));
                 // The bytes are read through the field list in order from position 0, so the file
                 // must follow the same layout that ToByteArray writes.

@@ -31,10 +31,13 @@ namespace CoreLib.EEProm
                 int idx = CurrentIndex;
                 // A missing entry is created through GetBitMapAt, so an index outside 0..63 makes
                 // this return null.
-                if (htBitmap.ContainsKey(idx))
-                    return htBitmap[idx];
-                else
-                    return GetBitMapAt(idx);
+                lock (htBitmap)
+                {
+                    if (htBitmap.ContainsKey(idx))
+                        return htBitmap[idx];
+                    else
+                        return GetBitMapAt(idx);
+                }
             }
             set
             {
@@ -101,8 +104,11 @@ namespace CoreLib.EEProm
         {
             if (this.sharedMode == true)
             {
-                this.htBitmap.Add(idx, this.Bitmap);
-                return this.Bitmap;
+                // Every ID shares the bitmap of index 0. With no bitmap stored there is nothing to
+                // share, and First throws as below.
+                BITMAP_N shared = idx == 0 ? htBitmap.Values.First() : this.Bitmap;
+                this.htBitmap.Add(idx, shared);
+                return shared;
             }
             else
             {

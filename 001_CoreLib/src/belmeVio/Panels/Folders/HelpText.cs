@@ -41,7 +41,8 @@ namespace belmeVio.Panels.Folders
                         if (line.Trim().StartsWith("[") && line.Trim().EndsWith("]"))
                         {
                             group = line.Trim().Replace("[", "").Replace("]", "");
-                            htInfo.Add(group.ToLower(), new HelpInfo());
+                            // A reload or a repeated section keeps the entry and sets its texts again.
+                            if (!htInfo.ContainsKey(group.ToLower())) htInfo.Add(group.ToLower(), new HelpInfo());
                             continue;
                         }
 
@@ -70,7 +71,7 @@ namespace belmeVio.Panels.Folders
                                 string value = "";
                                 for (int i = 1; i < items.Length; i++)
                                 {
-                                    value += items[i];
+                                    value += (i > 1 ? "=" : "") + items[i];
                                 }
 
                                 key = key.Trim();
