@@ -105,6 +105,8 @@ namespace Tests
                 Ui.Find<MetroTextBox>(code, "txtC4").Text = "9";
                 Assert.Equal(new byte[] { 9, 3, 2, 1 }, serial.Bitmap.ToByteArray());
                 Assert.Same(serial, changedItem);
+                Ui.Find<MetroTextBox>(code, "txtC3").Text = "x";
+                Assert.Equal(new byte[] { 9, 0, 2, 1 }, serial.Bitmap.ToByteArray());
 
                 xMapControl untranslated = new xMapComboControl(map.GetSectionByName("WIZARD").Items[1]);
                 Assert.Equal("Tipo di impianto", untranslated.MapLabel);
@@ -248,6 +250,25 @@ namespace Tests
                 Raise(tbl.GetControlFromPosition(0, 1), "OnClick");
                 Assert.Same(rows[0], clicked);
                 Assert.NotEqual(Color.LightGray, tbl.GetControlFromPosition(0, 2).BackColor);
+
+                // Loading again starts under the header and releases the grid's own cells; a row
+                // added later lines up with the header.
+                Control oldHeader = tbl.GetControlFromPosition(0, 0);
+                grid.setData(rows);
+                Assert.True(oldHeader.IsDisposed);
+                Assert.Equal("Garage", tbl.GetControlFromPosition(0, 2).Text);
+                grid.AddRow(new Row { Name = "Cantina", Zone = 3 });
+                Assert.Equal("Cantina", tbl.GetControlFromPosition(0, 3).Text);
+
+                // A first row on a fresh grid takes the header's columns only.
+                xGrid fresh = new xGrid();
+                Ui.Show(fresh);
+                fresh.cellClickEvent += (s, e) => clicked = s;
+                fresh.AddRow(rows[0]);
+                TableLayoutPanel freshTbl = Ui.Find<TableLayoutPanel>(fresh);
+                Assert.Equal(3, freshTbl.ColumnStyles.Count);
+                Raise(freshTbl.GetControlFromPosition(1, 1), "OnClick");
+                Assert.Same(rows[0], clicked);
             });
         }
 
@@ -270,9 +291,9 @@ namespace Tests
                 Assert.Equal("Leggi differenze", new xLabel("btnReadDiff").Text);
                 Assert.Equal("Leggi", new xTile { Name = "btnRead" }.Text);
                 xGroupBox group = new xGroupBox { Text = "Zone" };
-                group.Name = "grpZone";
+                group.Name = "chkAutoRead";
                 group.Text = "altro";
-                Assert.Equal("Zone", group.Text);
+                Assert.Equal("Lettura automatica", group.Text);
 
                 xNumericUD numeric = new xNumericUD { Maximum = 10 };
                 int changes = 0;

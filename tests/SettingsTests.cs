@@ -113,6 +113,7 @@ namespace Tests
             Assert.Equal("", help.GetHelp("nessuna"));
 
             LocalToolTipManager tips = new LocalToolTipManager();
+            new LocalToolTipManager().Dispose();
             Assert.Equal("Secondi prima dell'allarme\ndopo l'ingresso", tips.GetStringByKey("CenParam0024"));
             Assert.Equal("", tips.GetStringByKey("nessuna"));
             LocalToolTipManager.debugMode = true;

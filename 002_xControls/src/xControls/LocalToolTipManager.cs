@@ -43,13 +43,13 @@ namespace xControls {
                                 group = line.Trim().Replace("[", "").Replace("]", "");
                             } else if(group.Equals("tooltip")) {
                                 // Values may contain '=': the parts after the key are joined
-                                // again, but without the '=' signs, so "a=b=c" gives value "bc".
+                                // again with their '=' signs, so "a=b=c" gives value "b=c".
                                 string[] cfg = line.Trim().Split(new char[1] { '=' });
                                 if(cfg.Length > 1) {
                                     string tKey = cfg[0];
                                     string tValue = "";
                                     for(int j = 1; j < cfg.Length; ++j) {
-                                        tValue += cfg[j];
+                                        tValue += (j > 1 ? "=" : "") + cfg[j];
                                     }
                                     tKey = tKey.Trim();
                                     tValue = tValue.Trim();
@@ -136,8 +136,8 @@ namespace xControls {
 
             public void Dispose() {
                 toolTip.RemoveAll();
-                // Clearing the shared table removes the texts for every other instance as well.
-                htText.Clear();
+                // The shared table stays: other instances still show its texts.
+                toolTip.Dispose();
             }
         }
 

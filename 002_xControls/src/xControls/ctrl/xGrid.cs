@@ -44,6 +44,11 @@ namespace xControls.ctrl
         private MetroStyleExtender metroStyleExtender;
         private IContainer components = null;
         /// <summary>
+        /// The header links and labels that the grid itself made, disposed when the table is
+        /// cleared; the records' own controls are left to them.
+        /// </summary>
+        private List<Control> ownCtrls = new List<Control>();
+        /// <summary>
         /// Only affects headers and rows built after the call; cells already in the table stay as
         /// they are.
         /// </summary>
@@ -85,6 +90,8 @@ namespace xControls.ctrl
         {
             this.SuspendLayout();
             tbl.Controls.Clear();
+            ownCtrls.ForEach(c => c.Dispose());
+            ownCtrls.Clear();
             rowIndex = 0;
             tbl.RowCount = 2;
             tbl.ColumnCount = 0;
@@ -105,6 +112,9 @@ namespace xControls.ctrl
             this.SuspendLayout();
             this.Visible = false;
             tbl.Controls.Clear();
+            ownCtrls.ForEach(c => c.Dispose());
+            ownCtrls.Clear();
+            rowIndex = 0;
 
             tbl.RowCount = 2;
             tbl.ColumnCount = 0;
@@ -134,6 +144,7 @@ namespace xControls.ctrl
                     continue;
 
                 var button = new MetroLink();
+                ownCtrls.Add(button);
                 button.AutoSize = false;
                 button.Dock = DockStyle.Fill;
 
@@ -177,6 +188,7 @@ namespace xControls.ctrl
                 AddRow<T>(dataRow, false);
             }
             var lbl = new Label();
+            ownCtrls.Add(lbl);
             lbl.Text = "";
             tbl.Controls.Add(lbl, 0, rowIndex);
         }
@@ -191,9 +203,14 @@ namespace xControls.ctrl
             if (rowIndex == 0)
             {
                 // For a first row on an empty grid, the header is built from the record's runtime
-                // type, not from T.
+                // type, not from T. The designer's column and row styles go first.
+                tbl.ColumnStyles.Clear();
+                tbl.RowStyles.Clear();
                 setHeader(dataRow.GetType());
             }
+            // The blank label that closes the table moves below the new row.
+            Control end = tbl.GetControlFromPosition(0, rowIndex);
+            if (end != null) tbl.SetRow(end, rowIndex + 1);
 
             int ind = 0;
             // The style is added before the cells so RowStyles[rowIndex] exists when a control
@@ -233,6 +250,7 @@ namespace xControls.ctrl
                 {
 
                     var lbl = new MetroLabel();
+                    ownCtrls.Add(lbl);
                     lbl.AutoSize = false;
                     // A null value shows as an empty label.
                     if (value != null)

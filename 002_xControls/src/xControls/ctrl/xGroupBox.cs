@@ -23,10 +23,9 @@ namespace xControls.ctrl
 			set
 			{
 				base.Name = value;
-				// Translation runs on every rename, and the resulting caption is locked in even
-				// when nothing was translated.
-				lngManager.TranslateCtrl(this);
-				this.languageTxt = this.Text;
+				// Translation runs on every rename, and only a translated caption is locked in.
+				if (lngManager.TranslateCtrl(this))
+					this.languageTxt = this.Text;
 			}
 		}
 

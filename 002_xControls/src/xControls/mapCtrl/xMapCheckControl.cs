@@ -13,6 +13,7 @@ namespace xControls.mapCtrl
     {
         private MetroFramework.Controls.MetroCheckBox chk;
         int nBitinByte = -1;//Only Used when region type is ByteBitValue, 一个字节中的位，只在当前位类型为ByteBitValue时才有效
+        private bool disableEvent = false;
 
         #region 构造函数
 
@@ -89,9 +90,11 @@ namespace xControls.mapCtrl
 
         public override void Refresh()
         {
-            // Setting Checked raises CheckedChanged when the value differs, which writes the bit
-            // back to the item and raises OnValueChanged.
+            // Setting Checked raises CheckedChanged when the value differs; disableEvent keeps that
+            // load from being taken for a user's change.
+            disableEvent = true;
             chk.Checked = mItem.GetItemBitValue(nBitinByte);
+            disableEvent = false;
 
             base.Refresh();
         }
@@ -124,6 +127,7 @@ namespace xControls.mapCtrl
         }
         private void Chk_CheckedChanged(object sender, EventArgs e)
         {
+            if (disableEvent) return;
             // The item is written before OnValueChanged so that listeners read the new bit.
             mItem.SetItemBitValue(nBitinByte, chk.Checked);
 

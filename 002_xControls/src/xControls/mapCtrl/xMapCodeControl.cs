@@ -99,15 +99,15 @@ namespace xControls.mapCtrl
         {
             if (this.disableEvent) return;
 
-            // Assigning "0" to an empty box raises TextChanged again for that box while
-            // disableEvent is false. The nested call stores the bytes and moves focus on.
-            if(txtC1.Text == "") txtC1.Text = "0";
-            if (txtC2.Text == "") txtC2.Text = "0";
-            if (txtC3.Text == "") txtC3.Text = "0";
-            if (txtC4.Text == "") txtC4.Text = "0";
+            // Assigning "0" to a box that is empty or holds no digit raises TextChanged again for
+            // that box while disableEvent is false. The nested call stores the bytes and moves
+            // focus on.
+            if(txtC1.Text == "" || txtC1.Text[0] < '0' || txtC1.Text[0] > '9') txtC1.Text = "0";
+            if (txtC2.Text == "" || txtC2.Text[0] < '0' || txtC2.Text[0] > '9') txtC2.Text = "0";
+            if (txtC3.Text == "" || txtC3.Text[0] < '0' || txtC3.Text[0] > '9') txtC3.Text = "0";
+            if (txtC4.Text == "" || txtC4.Text[0] < '0' || txtC4.Text[0] > '9') txtC4.Text = "0";
 
-            // Each digit is the character code minus '0', so '7' becomes 7. Non-digit characters
-            // are stored as other byte values, not rejected.
+            // Each digit is the character code minus '0', so '7' becomes 7.
             Byte d = (Byte)(txtC1.Text[0] - '0');
             Byte r = (Byte)(txtC2.Text[0] - '0');
             Byte q = (Byte)(txtC3.Text[0] - '0');

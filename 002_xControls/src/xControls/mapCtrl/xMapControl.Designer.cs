@@ -17,6 +17,11 @@ namespace xControls.mapCtrl
             {
                 components.Dispose();
             }
+            if (disposing && toolTip != null)
+            {
+                toolTip.Dispose();
+                toolTip = null;
+            }
             base.Dispose(disposing);
         }
 

@@ -98,14 +98,12 @@ namespace xControls.mapCtrl
         }
 
         /// <summary>
-        /// This hides Component.Dispose. Only calls made through this type or IDisposable dispose
-        /// the tool tip manager, and they do so after the base control.
+        /// This hides Component.Dispose. The tool tip manager is disposed in Dispose(bool), so a
+        /// parent form's disposal releases it too.
         /// </summary>
         public void Dispose()
         {
             base.Dispose();
-            toolTip.Dispose();
-            toolTip = null;
         }
         protected virtual void SetLabelName()
         {

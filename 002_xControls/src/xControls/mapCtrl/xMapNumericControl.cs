@@ -70,6 +70,9 @@ namespace xControls.mapCtrl
         {
             numUD.Minimum = mItem.MinVal * mItem.kFact;
             numUD.Maximum = mItem.MaxVal * mItem.kFact;
+            // A previous item's precision and step do not carry over.
+            numUD.DecimalPlaces = 0;
+            numUD.Increment = decimal.One;
 
             if (mItem.kFact < decimal.One)
             {
@@ -80,10 +83,14 @@ namespace xControls.mapCtrl
                 numUD.Increment = mItem.kFact;
             }
 
-            numUD.GotFocus += (object sender, EventArgs e) =>
-            {
-                OnItemSelected();
-            };
+            // Removing before adding keeps a single handler if SetItem runs again.
+            numUD.GotFocus -= NumUD_GotFocus;
+            numUD.GotFocus += NumUD_GotFocus;
+        }
+
+        private void NumUD_GotFocus(object sender, EventArgs e)
+        {
+            OnItemSelected();
         }
 
         public override xMapControl SetReadOnly()
