@@ -49,6 +49,10 @@ namespace xControls.ctrl
         /// </summary>
         private List<Control> ownCtrls = new List<Control>();
         /// <summary>
+        /// The blank label that setRows puts below the last row.
+        /// </summary>
+        private Label lblEnd;
+        /// <summary>
         /// Only affects headers and rows built after the call; cells already in the table stay as
         /// they are.
         /// </summary>
@@ -189,6 +193,7 @@ namespace xControls.ctrl
             }
             var lbl = new Label();
             ownCtrls.Add(lbl);
+            lblEnd = lbl;
             lbl.Text = "";
             tbl.Controls.Add(lbl, 0, rowIndex);
         }
@@ -209,8 +214,7 @@ namespace xControls.ctrl
                 setHeader(dataRow.GetType());
             }
             // The blank label that closes the table moves below the new row.
-            Control end = tbl.GetControlFromPosition(0, rowIndex);
-            if (end != null) tbl.SetRow(end, rowIndex + 1);
+            if (lblEnd != null && !lblEnd.IsDisposed) tbl.SetRow(lblEnd, rowIndex + 1);
 
             int ind = 0;
             // The style is added before the cells so RowStyles[rowIndex] exists when a control
