@@ -14,12 +14,12 @@ namespace CoreLib.IniMap
     {
         /// <summary>
         /// Sentinel returned by getLongVal when a number cannot be parsed. Callers compare against
-        /// the same literal and treat a match as "ignore this key line", so a real value of -999999
-        /// is indistinguishable from a parse failure.
+        /// it and treat a match as "ignore this key line", so a real value of -999999 is
+        /// indistinguishable from a parse failure.
         /// </summary>
         private const long BAD_LONG = -999999L;
 
-        public CoreLib.Class.LogManager logM = CoreLib.Class.LogManager.GetInstance();
+        public LogManager logM = LogManager.GetInstance();
 
         private string fileName;
 
@@ -98,29 +98,25 @@ namespace CoreLib.IniMap
                     // while this loop runs, so iterating that list directly would never end.
                     MapItem[] items = mapSection.Items.ToArray();
                     MapItem lastMapItem = items[items.Length - 1];
-                    int nextId = lastMapItem.Id;
                     long address = lastMapItem.Bitmap.Address;
                     if (mapSection.Type == MapSection.SectionType.DATA)
                     {
-                        nextId += lastMapItem.getByteCount();
                         // Clones are laid out right after the last parsed item. Example: a section
                         // at 100 with a 2-byte item at 100 and a 1-byte item at 102, repeated 3
                         // times. Repeat 1 lands at 103 and 105, and repeat 2 at 106 and 108.
-                        long dataAddress = address + (long) lastMapItem.getByteCount();
+                        long dataAddress = address + lastMapItem.getByteCount();
                         for (int i = 1; i < mapSection.Repeated; i++)
                         {
-                            MapItem[] dataItems = items;
-                            for (int j = 0; j < dataItems.Length; j++)
+                            for (int j = 0; j < items.Length; j++)
                             {
-                                MapItem sourceItem = dataItems[j];
+                                MapItem sourceItem = items[j];
                                 MapItem clonedItem = MapItem.cloneDataItem(sourceItem);
                                 clonedItem.RepeatId = i;
                                 // Clones keep the source item's Id. RepeatId is what tells the
                                 // copies apart.
                                 clonedItem.Id = sourceItem.Id;
                                 clonedItem.Bitmap.Address = dataAddress;
-                                nextId += clonedItem.getByteCount();
-                                dataAddress += (long)clonedItem.getByteCount();
+                                dataAddress += clonedItem.getByteCount();
                                 mapSection.Items.Add(clonedItem);
                             }
                         }
@@ -128,12 +124,11 @@ namespace CoreLib.IniMap
                     }
                     if (mapSection.Type == MapSection.SectionType.BIT)
                     {
-                        nextId += lastMapItem.BitLen;
                         for (int k = 1; k < mapSection.Repeated; k++)
                         {
                             // Each repeat occupies the next whole bitmap, so the address advances
                             // by the bitmap size in bytes.
-                            address += (long)lastMapItem.Bitmap.ByteCount;
+                            address += lastMapItem.Bitmap.ByteCount;
                             MultiBitMap multiBitMap;
                             // An alias repeat reuses the master's bitmap for the same repeat
                             // index, so both sections read and write the same bits.
@@ -150,10 +145,9 @@ namespace CoreLib.IniMap
                                 multiBitMap = new MultiBitMap(mapSection.ViewType == MapSection.VType.SYSTEM, this.xmap);
                                 multiBitMap.Bitmap = bitmap;
                             }
-                            MapItem[] bitItems = items;
-                            for (int j = 0; j < bitItems.Length; j++)
+                            for (int j = 0; j < items.Length; j++)
                             {
-                                MapItem sourceItem = bitItems[j];
+                                MapItem sourceItem = items[j];
                                 // All clones of one repeat share the single bitmap built for that
                                 // repeat.
                                 MapItem clonedItem = MapItem.cloneBitItem(sourceItem, multiBitMap);
@@ -317,7 +311,7 @@ namespace CoreLib.IniMap
                     this.lastItem = mapItem;
                     mapItem.Id = id;
                     // A data item's address is the section base plus its byte offset.
-                    mapItem.Bitmap.Address = this.currentMapSection.Address + (long)id;
+                    mapItem.Bitmap.Address = this.currentMapSection.Address + id;
                     // The next id expected is right after this item. For example, a 2-byte item at
                     // id 4 makes 6 the only acceptable next id.
                     this.nextItemId += mapItem.getByteCount();
@@ -404,10 +398,7 @@ namespace CoreLib.IniMap
             val = "";
             if (this.currentLine.Contains("="))
             {
-                string[] array = this.currentLine.Split(new char[]
-                {
-                    '='
-                });
+                string[] array = this.currentLine.Split('=');
                 key = array[0].Trim().ToUpper();
                 for (int i = 1; i < array.Length; i++)
                 {
@@ -465,7 +456,7 @@ namespace CoreLib.IniMap
                 case "ADDR_BASE":
                     {
                         long longVal = this.getLongVal(val);
-                        if (longVal == -999999L)
+                        if (longVal == BAD_LONG)
                         {
                             return;
                         }
@@ -477,15 +468,14 @@ namespace CoreLib.IniMap
                         {
                             if (this.htSectionAddress.ContainsKey(longVal))
                             {
-                                string text = this.htSectionAddress[longVal];
                                 if (this.currentMapSection.Type == MapSection.SectionType.DATA)
                                 {
-                                    this.logM.logError(CoreLib.Class.LogSource.MAPREADER, "La sezione ALIAS {0} non può essere di tipo DATA (solo FLG è gestito)", this.currentMapSection.Name);
+                                    this.logM.logError(LogSource.MAPREADER, "La sezione ALIAS {0} non può essere di tipo DATA (solo FLG è gestito)", this.currentMapSection.Name);
                                     // Throwing aborts the whole read, not just this section.
                                     throw new Exception("La sezione ALIAS non può essere di tipo DATA - vedi log MAPREADER");
                                 }
                                 this.currentMapSection.TypeMode = MapSection.TMode.ALIAS;
-                                this.logM.logDebug(CoreLib.Class.LogSource.MAPREADER, "La sezione {0} è stata impostata come ALIAS", this.currentMapSection.Name);
+                                this.logM.logDebug(LogSource.MAPREADER, "La sezione {0} è stata impostata come ALIAS", this.currentMapSection.Name);
                             }
                             else
                             {
@@ -498,7 +488,7 @@ namespace CoreLib.IniMap
                 case "FRAME_LEN":
                     {
                         long longVal = this.getLongVal(val);
-                        if (longVal == -999999L)
+                        if (longVal == BAD_LONG)
                         {
                             return;
                         }
@@ -534,7 +524,7 @@ namespace CoreLib.IniMap
                 case "REPEATED":
                     {
                         long longVal = this.getLongVal(val);
-                        if (longVal == -999999L)
+                        if (longVal == BAD_LONG)
                         {
                             return;
                         }
@@ -570,7 +560,7 @@ namespace CoreLib.IniMap
             catch (Exception)
             {
                 this.logErr(this.getRowLog("Valore LONG non riconosciuto"));
-                result = -999999L;
+                result = BAD_LONG;
             }
             return result;
         }
@@ -618,15 +608,11 @@ namespace CoreLib.IniMap
         {
             // Only searches completed sections, so the section currently being parsed can never be
             // its own master. Virtual and alias sections are excluded.
-            using (List<MapSection>.Enumerator enumerator = this.mapSections.GetEnumerator())
+            foreach (MapSection current in this.mapSections)
             {
-                while (enumerator.MoveNext())
+                if (current.TypeMode != MapSection.TMode.VIRTUAL && current.TypeMode != MapSection.TMode.ALIAS && current.Len == len && current.Address == addr)
                 {
-                    MapSection current = enumerator.Current;
-                    if (current.TypeMode != MapSection.TMode.VIRTUAL && current.TypeMode != MapSection.TMode.ALIAS && current.Len == len && current.Address == addr)
-                    {
-                        return current;
-                    }
+                    return current;
                 }
             }
             return null;
@@ -635,22 +621,18 @@ namespace CoreLib.IniMap
 
         public void logErr(string strLog)
         {
-            this.logM.logError(CoreLib.Class.LogSource.MAPREADER, strLog, new string[0]);
+            this.logM.logError(LogSource.MAPREADER, strLog, new string[0]);
         }
 
         public MapSection GetMapSectionByName(string name)
         {
             // Matches on Description, not Name, because that is the key written by toXml. Returns
             // null when nothing matches.
-            using (List<MapSection>.Enumerator enumerator = this.mapSections.GetEnumerator())
+            foreach (MapSection current in this.mapSections)
             {
-                while (enumerator.MoveNext())
+                if (current.Description == name)
                 {
-                    MapSection current = enumerator.Current;
-                    if (current.Description == name)
-                    {
-                        return current;
-                    }
+                    return current;
                 }
             }
             return null;
@@ -690,8 +672,7 @@ namespace CoreLib.IniMap
                         attribute.Value = bmp_id.ToString();
                         xBmp.Attributes.Append(attribute);
                         attribute = doc.CreateAttribute("bmp_val");
-                        string base64 = Convert.ToBase64String(current.toByteArray(bmp_id));
-                        attribute.Value = base64;
+                        attribute.Value = Convert.ToBase64String(current.toByteArray(bmp_id));
                         xBmp.Attributes.Append(attribute);
                         if (current.ViewType == MapSection.VType.SYSTEM)
                         {
@@ -720,7 +701,7 @@ namespace CoreLib.IniMap
                     {
                         foreach (XmlNode xBmp in xSection.ChildNodes)
                         {
-                            int bmp_id = QSoft.QConvert.GetIntOrZero(xBmp.Attributes["bmp_id"].Value);
+                            int bmp_id = QConvert.GetIntOrZero(xBmp.Attributes["bmp_id"].Value);
                             string bmp_base64 = xBmp.Attributes["bmp_val"].Value;
                             byte[] bmp_array = Convert.FromBase64String(bmp_base64);
                             mapSection.setItemsFromByteArray((int)mapSection.Address, bmp_id, bmp_array);
