@@ -21,7 +21,7 @@ namespace CoreLib.Connections
 
         private LogManager log = LogManager.GetInstance();
 
-        private List<XSyncData> syncaData = new List<XSyncData>();
+        private List<XSyncData> syncData = new List<XSyncData>();
 
         public const int AsyncPeriodMs = 1000;
         public const int AsyncTicketTimeout = 30000;
@@ -81,9 +81,9 @@ namespace CoreLib.Connections
             }
             // Reads carry the real sections so replies can be mapped back to items.
             XSyncData xdata = new XSyncData(mapItem, numeroCentrale, xMap.GetRealSections().ToArray(), onErr,onEnd,onProgress);
-            lock (syncaData)
+            lock (syncData)
             {
-                syncaData.Add(xdata);
+                syncData.Add(xdata);
             }
             dataMutex.Set();
             return xdata.cancelOp;
@@ -98,9 +98,9 @@ namespace CoreLib.Connections
             }
 
             XSyncData xdata = new XSyncData(mapItem, numeroCentrale,onErr, onEnd, onProgress);
-            lock (syncaData)
+            lock (syncData)
             {
-                syncaData.Add(xdata);
+                syncData.Add(xdata);
             }
             dataMutex.Set();
             return xdata.cancelOp;
@@ -202,15 +202,15 @@ namespace CoreLib.Connections
                     if (!endThread & mReady)
                     {
                         XSyncData xdata = null;
-                        lock (syncaData)
+                        lock (syncData)
                         {
-                            if (syncaData.Count > 0)
+                            if (syncData.Count > 0)
                             {
                                 // Requests are served in the order they were queued.
-                                xdata = syncaData[0];
-                                syncaData.RemoveAt(0);
+                                xdata = syncData[0];
+                                syncData.RemoveAt(0);
                                 // One signal may stand for several requests: the rest are served next.
-                                if (syncaData.Count > 0) dataMutex.Set();
+                                if (syncData.Count > 0) dataMutex.Set();
                             }
                         }
 
@@ -434,7 +434,7 @@ namespace CoreLib.Connections
                             MapItem[] mapItems = xdata.srcMapItems;
                             PacchettoBelmeVio[] demoPks = XSyncData.getPacchettoBelmeVio(mapItems, xdata.nCentrale, XSyncData.RequestType.WRITE);
 
-                            int indPAck = 0;
+                            int indPack = 0;
                             foreach (var ditm in demoPks)
                             {
                                 if (xdata.cancelOp.cancelRequested)
@@ -442,8 +442,8 @@ namespace CoreLib.Connections
                                     xdata.removeAllAsyncToken();
                                     throw new Exception("cancelRequested");
                                 }
-                                int program = (indPAck++ * 100 / demoPks.Length);
-                                callOnProgress(xdata, program);
+                                int demoPerc = (indPack++ * 100 / demoPks.Length);
+                                callOnProgress(xdata, demoPerc);
 
                                 //in demo simulo che un comando sia in esecuzione (flag bit nella mappa)
                                 if (ditm.toDataByteString().StartsWith("01-16-64-24-08-00-01-60"))
@@ -564,7 +564,7 @@ namespace CoreLib.Connections
                                                     // Bytes 3..5 hold the address big-endian. For
                                                     // example, 0x04,0x10,0x00 gives 0x041000.
                                                     int srcMemAddr = (mPKR.Data[3] << 16) + (mPKR.Data[4] << 8) + mPKR.Data[5];
-                                                    int packLen = (int)mPKR.Data[6];
+                                                    int packLen = mPKR.Data[6];
 
                                                     //recupero il datacache effettivo
                                                     byte[] actualData = new byte[MAX_DATA_LEN];
@@ -621,14 +621,14 @@ namespace CoreLib.Connections
                     {
                         // Fixed demo packets stand in for the two chunks the panel would return
                         // for a slot.
-                        string day = "00-16-00-24-08-04-10-00-03-02-03-04-05-06-07-01-01-01-00-02-02-02-00-03-03-03-00-04-04-04-00-05-05-05-00-06-06-06-00-07-56-2A";
-                        string ecc = "00-16-00-0C-08-04-10-20-07-07-00-08-08-08-00-00-1F-80";
-                        byte[] day2 = Array.ConvertAll(day.Split('-'), s => Convert.ToByte(s, 16));
-                        byte[] ecc2 = Array.ConvertAll(ecc.Split('-'), s => Convert.ToByte(s, 16));
+                        string chunk = "00-16-00-24-08-04-10-00-03-02-03-04-05-06-07-01-01-01-00-02-02-02-00-03-03-03-00-04-04-04-00-05-05-05-00-06-06-06-00-07-56-2A";
+                        string ext = "00-16-00-0C-08-04-10-20-07-07-00-08-08-08-00-00-1F-80";
+                        byte[] chunkBytes = Array.ConvertAll(chunk.Split('-'), s => Convert.ToByte(s, 16));
+                        byte[] extBytes = Array.ConvertAll(ext.Split('-'), s => Convert.ToByte(s, 16));
 
                         ReciveStatus rcs;
-                        PacchettoBelmeVio pkt1 = PacchettoBelmeVio.FromByteArray(day2, out rcs);
-                        PacchettoBelmeVio pkt2 = PacchettoBelmeVio.FromByteArray(ecc2, out rcs);
+                        PacchettoBelmeVio pkt1 = PacchettoBelmeVio.FromByteArray(chunkBytes, out rcs);
+                        PacchettoBelmeVio pkt2 = PacchettoBelmeVio.FromByteArray(extBytes, out rcs);
 
 
                         byte dst = pkt1.Data[2];

@@ -253,7 +253,7 @@ namespace CoreLib.Connections
                                 serial.ReadTimeout = 2000;
                                 // Drains whatever the modem sent after RING so the following reads
                                 // start at its reply to ATA.
-                                string str = serial.ReadExisting();
+                                serial.ReadExisting();
                                 serial.ReadTimeout = timeout_normale;
                                 serial.Write("ATA\r\n");
 
@@ -319,7 +319,7 @@ namespace CoreLib.Connections
             serial.Write(ATD_CMD + numero + EOL);
             try
             {
-                string line = serial.ReadLine();
+                serial.ReadLine();
             }
             catch
             {
@@ -408,7 +408,7 @@ namespace CoreLib.Connections
                                 //risponde alla chiamata
                                 _connesso = true;
                                 serial.ReadTimeout = 2000;
-                                string str = serial.ReadExisting(); //Scarto i dati in sospeso
+                                serial.ReadExisting(); //Scarto i dati in sospeso
                                 serial.ReadTimeout = timeout_normale;
                                 serial.Write("ATA\r\n");
 

@@ -436,7 +436,7 @@ namespace CoreLib.Connections
             pn.cmd = (CmdCode)pack[4];
             // Payload length is the whole frame minus the 5 header bytes and 2 checksum bytes; a
             // 7-byte frame gives an empty payload.
-            pn.data = new byte[pack.Length - 1 - 1 - 1 - 1 - 1 - 2];
+            pn.data = new byte[pack.Length - 5 - 2];
             // The length byte counts the command byte plus the payload, so it must equal payload
             // length + 1 (e.g. a 10-byte frame has 3 payload bytes and needs len = 4). A byte is
             // never negative, so only the first test can fail.

@@ -98,8 +98,8 @@ namespace CoreLib.Connections
 
             string port = "";
             // The searcher and its results hold native handles: both are disposed after the scan.
-            using (ManagementObjectSearcher vManagementObjectSearcher = new ManagementObjectSearcher("select * from Win32_SerialPort"))
-            using (ManagementObjectCollection ports = vManagementObjectSearcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_SerialPort"))
+            using (ManagementObjectCollection ports = searcher.Get())
             foreach (ManagementObject queryObj in ports)
             {
                 // Exceptions while reading one port, such as a missing property making ToString

@@ -104,7 +104,7 @@ namespace CoreLib.Connections
         public Boolean hasAsyncExpired()
         {
             DateTime dtNow = DateTime.Now;
-            var expETokens = from d in this.asyncTokens.Values where dtNow.Subtract(d).TotalMilliseconds > 30000 select d; //timeout di 30 sec
+            var expETokens = from d in this.asyncTokens.Values where dtNow.Subtract(d).TotalMilliseconds > BelmeVioConnection.AsyncTicketTimeout select d; //timeout di 30 sec
             return expETokens.Count() > 0;
 
         }
@@ -147,8 +147,8 @@ namespace CoreLib.Connections
             {
                 // The open packet starts at the first item's address, and lstPoll holds the bytes
                 // collected for it so far.
-                int perfAddr = (int)mapItem[0].Bitmap.Address;
-                string perfSection = mapItem[0].SectionID;
+                int packAddr = (int)mapItem[0].Bitmap.Address;
+                string prevSection = mapItem[0].SectionID;
 
                 List<byte> lstPoll = new List<byte>();
                 Dictionary<BITMAP_N, bool> htBitmap = new Dictionary<BITMAP_N, bool>();
@@ -160,14 +160,14 @@ namespace CoreLib.Connections
                     {
                         htBitmap.Add(item.Bitmap, true);
 
-                        byte[] nmv = item.MultiBitmap.GetBitMapAt(nCentrale).ToByteArray();
+                        byte[] bitmapBytes = item.MultiBitmap.GetBitMapAt(nCentrale).ToByteArray();
                         // A bitmap over 32 bytes is split into its own packets, for example 70
                         // bytes at address 100 become 32@100, 32@132 and 6@164. The open lstPoll
                         // packet is left alone and keeps collecting.
-                        if (nmv.Length > 32)
+                        if (bitmapBytes.Length > BelmeVioConnection.MAX_DATA_LEN)
                         {
-                            var chunkedList = nmv.Select((s, i) => new { Value = s, Index = i })
-                                .GroupBy(x => x.Index / 32)
+                            var chunkedList = bitmapBytes.Select((s, i) => new { Value = s, Index = i })
+                                .GroupBy(x => x.Index / BelmeVioConnection.MAX_DATA_LEN)
                                 .Select(grp => grp.Select(x => x.Value).ToArray())
                                  .ToArray();
                             int tmpAddr = (int)item.Bitmap.Address;
@@ -187,11 +187,11 @@ namespace CoreLib.Connections
                                 tmpAddr += tmpByte.Length;
                             }
                         }
-                        else if (perfAddr + lstPoll.Count == item.Bitmap.Address &&
-                        lstPoll.Count + nmv.Length <= 32 &&
-                        item.SectionID == perfSection)
+                        else if (packAddr + lstPoll.Count == item.Bitmap.Address &&
+                        lstPoll.Count + bitmapBytes.Length <= BelmeVioConnection.MAX_DATA_LEN &&
+                        item.SectionID == prevSection)
                         {
-                            lstPoll.AddRange(nmv);
+                            lstPoll.AddRange(bitmapBytes);
                         }
                         else
                         {
@@ -200,11 +200,11 @@ namespace CoreLib.Connections
                             {
                                 // READ sends only a byte count, so the Byte cast keeps counts up
                                 // to 255, which the 32-byte limit already respects.
-                                tmpPack = new PacchettoBelmeVio(nCentrale, perfAddr, (Byte)lstPoll.Count);
+                                tmpPack = new PacchettoBelmeVio(nCentrale, packAddr, (Byte)lstPoll.Count);
                             }
                             else if (rt == RequestType.WRITE)
                             {
-                                tmpPack = new PacchettoBelmeVio(nCentrale, perfAddr, lstPoll.ToArray());
+                                tmpPack = new PacchettoBelmeVio(nCentrale, packAddr, lstPoll.ToArray());
                             }
 
 
@@ -217,13 +217,13 @@ namespace CoreLib.Connections
 
                                 //Reset address composto in base ai byte da recuperare per evitare di splittare
                                 //i pacchetti in svariati pacchetti per sicurezza
-                                if (perfAddr + lstPoll.Count == item.Bitmap.Address)
-                                    perfAddr += lstPoll.Count;
+                                if (packAddr + lstPoll.Count == item.Bitmap.Address)
+                                    packAddr += lstPoll.Count;
                                 else
-                                    perfAddr = (int)item.Bitmap.Address;
+                                    packAddr = (int)item.Bitmap.Address;
 
                                 lstPoll.Clear();
-                                lstPoll.AddRange(nmv);
+                                lstPoll.AddRange(bitmapBytes);
                             }
 
 
@@ -231,7 +231,7 @@ namespace CoreLib.Connections
                     }
                     // Runs for every item, duplicates included, so the section test always looks
                     // at the item just before.
-                    perfSection = item.SectionID;
+                    prevSection = item.SectionID;
                 }
 
                 // Sends the packet still open at the end. An empty or null item array produces no
@@ -241,18 +241,18 @@ namespace CoreLib.Connections
                     PacchettoBelmeVio tmpPack = null;
                     if (rt == RequestType.READ)
                     {
-                        tmpPack = new PacchettoBelmeVio(nCentrale, perfAddr, (Byte)lstPoll.Count);
+                        tmpPack = new PacchettoBelmeVio(nCentrale, packAddr, (Byte)lstPoll.Count);
                     }
                     else if (rt == RequestType.WRITE)
                     {
-                        tmpPack = new PacchettoBelmeVio(nCentrale, perfAddr, lstPoll.ToArray());
+                        tmpPack = new PacchettoBelmeVio(nCentrale, packAddr, lstPoll.ToArray());
                     }
 
 
                     //Reset address
                     if (tmpPack != null)
                     {
-                        perfAddr += lstPoll.Count;
+                        packAddr += lstPoll.Count;
                         reqPacs.Add(tmpPack);
                         lstPoll.Clear();
                     }
@@ -277,10 +277,8 @@ namespace CoreLib.Connections
         {
             LogManager log = LogManager.GetInstance();
             List<MapItem> lstGlobalMapItem = new List<MapItem>();
-            int i = 0;
             foreach (PacchettoBelmeVio p in pArray)
             {
-                i++;
                 Int32 pacInd = p.StartAddress;
                 byte[] pData = p.Data;
                 int src = p.Src;

@@ -54,9 +54,7 @@ namespace CoreLib.EEProm
             List<byte> bb = new List<byte>();
             foreach (BITMAP8 bit in buff)
             {
-                byte b = (byte)bit.IntValue;
-
-                bb.Add(b);
+                bb.Add((byte)bit.IntValue);
             }
             return GetAsciiString(bb.ToArray(), false);
         }
@@ -83,8 +81,7 @@ namespace CoreLib.EEProm
                     else if (ch >= 65 && ch <= 90 || ch >= 45 && ch <= 57 && ch != 47 || ch >= 95 && ch <= 122 && ch != 96
                             || ch == 0x8 || ch == 0x20 || ch == 0x40)
                     {
-                        char cc = (char)ch;
-                        sb.Append(cc);
+                        sb.Append((char)ch);
                     }
                     else if (ch >= 128)
                     {
@@ -170,8 +167,7 @@ namespace CoreLib.EEProm
                         // is set.
                         if (allow_quote || (ch != 0x22 && ch != 0x27))
                         {
-                            char cc = (char)ch;
-                            sb.Append(cc);
+                            sb.Append((char)ch);
                         }
                     }
                     else if (ch >= 128)
@@ -376,10 +372,8 @@ namespace CoreLib.EEProm
         {
             if (buff != null)
             {
-                int l = buff.Length * 2;
-
                 for (int i = 0; i < buff.Length; i++)
-                    buff[i] = (byte)0xff;
+                    buff[i] = 0xff;
 
                 int ix = 0;
                 for (int i = 0; i < text.Length; i++)

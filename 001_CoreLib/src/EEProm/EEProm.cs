@@ -166,9 +166,7 @@ namespace CoreLib.EEProm
 
         public string ToBase64String()
         {
-            byte[] dati = this.ToByteArray();
-            string base64 = Convert.ToBase64String(dati);
-            return base64;
+            return Convert.ToBase64String(this.ToByteArray());
         }
 
         public bool FromBase64String(string b64)

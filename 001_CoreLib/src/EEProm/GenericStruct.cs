@@ -18,7 +18,7 @@ namespace CoreLib.EEProm
                 // Nested structures are flattened into their bitmaps when added, so later renames
                 // act on those flattened fields.
                 foreach(BITMAP_N b in ibitarray.ToBitMapArray())
-                    this.fileds_list.Add(b);
+                    this.fields_list.Add(b);
             }
         }
 
@@ -27,7 +27,7 @@ namespace CoreLib.EEProm
             foreach (IByteArray ibitarray_r in matrix_items)
             {
                 foreach (BITMAP_N c in ibitarray_r.ToBitMapArray())
-                   this.fileds_list.Add(c);
+                   this.fields_list.Add(c);
             }
         }
 
@@ -37,7 +37,7 @@ namespace CoreLib.EEProm
             {
                 for (int j = 0; j < matrix_items[i].Length; j++)
                     foreach (BITMAP_N b in matrix_items[i][j].ToBitMapArray())
-                        this.fileds_list.Add(b);
+                        this.fields_list.Add(b);
             }
         }
 
@@ -48,7 +48,7 @@ namespace CoreLib.EEProm
         public byte[] ToByteArray()
         {
             ArrayList buffList = new ArrayList();
-            foreach (BITMAP_N b in this.fileds_list)
+            foreach (BITMAP_N b in this.fields_list)
             {
                 foreach (byte i in b.ToByteArray())
                     buffList.Add(i);
@@ -59,7 +59,7 @@ namespace CoreLib.EEProm
         public BITMAP_N[] ToBitMapArray()
         {
             ArrayList buffList = new ArrayList();
-            foreach (IByteArray item in this.fileds_list)
+            foreach (IByteArray item in this.fields_list)
                 buffList.AddRange(item.ToBitMapArray());
             return (BITMAP_N[]) buffList.ToArray(typeof(BITMAP_N));
         }
@@ -67,7 +67,7 @@ namespace CoreLib.EEProm
 
 		public int FromByteArray(byte[] array, int start_pos)
         {
-            foreach (BITMAP_N item in this.fileds_list)
+            foreach (BITMAP_N item in this.fields_list)
             {
                 start_pos += item.FromByteArray(array, start_pos);
             }
@@ -82,7 +82,7 @@ namespace CoreLib.EEProm
             get
             {
                 int count = 0;
-                foreach (BITMAP_N b in this.fileds_list)
+                foreach (BITMAP_N b in this.fields_list)
                     count += b.ByteCount;
                 return count;
             }
@@ -91,23 +91,23 @@ namespace CoreLib.EEProm
 		#endregion
         public void SetPrefix(string prefix)
         {
-            foreach (BITMAP_N b in this.fileds_list)
+            foreach (BITMAP_N b in this.fields_list)
                 b.Nome = prefix + "." + b.Nome;
         }
 
         public void SetArrayIndexInName(int array_index)
         {
-            foreach (BITMAP_N b in this.fileds_list)
+            foreach (BITMAP_N b in this.fields_list)
                 b.Nome = b.Nome.Replace(".[n].", ".[" + array_index + "].");
         }
 
         public void SetMatrixIndexInName(int r, int c)
         {
-            foreach (BITMAP_N b in this.fileds_list)
+            foreach (BITMAP_N b in this.fields_list)
                 b.Nome = b.Nome.Replace(".[r].", ".[" + r + "]." ).Replace(".[c].", ".[" + c + "].");
         }
 
-        private ArrayList fileds_list = new ArrayList();
+        private ArrayList fields_list = new ArrayList();
     }//end GenericStruct
 
 }

@@ -116,9 +116,9 @@ namespace CoreLib.EEProm
                 // bitmap, but not its value. First throws on an empty dictionary, so one bitmap
                 // must be stored before the first non-shared lookup of a new ID.
                 BITMAP_N bm = htBitmap.Values.First();
-                int bteCount = bm.ByteCount * 8;
+                int bitCount = bm.ByteCount * 8;
                 // The argument is ByteCount times 8, so a 2-byte bitmap passes 16.
-                BITMAP_N new_bm = new BITMAP_N(bteCount);
+                BITMAP_N new_bm = new BITMAP_N(bitCount);
                 new_bm.Nome = bm.Nome;
                 new_bm.Descrizione = bm.Descrizione;
                 new_bm.Address = bm.Address;

@@ -508,11 +508,10 @@ namespace CoreLib.IniMap
         /// </summary>
         public bool SetItemIntValue(int val)
         {
-            int v = val;
             if (bitLen > 0)
             {
                 BITMAP_N tBitmap = new BITMAP_N(bitLen);
-                tBitmap.ULongValue = (ulong)v;
+                tBitmap.ULongValue = (ulong)val;
                 bool changed = false;
                 for (int i = 0; i < bitLen; i++)
                 {
@@ -528,9 +527,9 @@ namespace CoreLib.IniMap
             }
             else
             {
-                if (Bitmap.IntValue != v)
+                if (Bitmap.IntValue != val)
                 {
-                    Bitmap.IntValue = v;
+                    Bitmap.IntValue = val;
                     return true;
                 }
                 return false;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QSoft;
 using CoreLib.EEProm;
 
 namespace CoreLib.IniMap
@@ -50,7 +49,7 @@ namespace CoreLib.IniMap
         private SMode mode;
         private TMode typeMode;
         private int repeated;
-        private string crcBLock;
+        private string crcBlock;
         /// <summary>
         /// Items belong to "_MAIN" unless a category is assigned.
         /// </summary>
@@ -117,8 +116,8 @@ namespace CoreLib.IniMap
 
         public string CrcBlock
         {
-            get { return crcBLock; }
-            set { crcBLock = value; }
+            get { return crcBlock; }
+            set { crcBlock = value; }
         }
 
         public List<MapItem> Items
@@ -167,8 +166,8 @@ namespace CoreLib.IniMap
         }
 
         long[] addressArray = null;
-        System.Collections.Generic.Dictionary<long, MultiBitMap> htMItemtemAdrr;
-        System.Collections.Generic.Dictionary<MultiBitMap, List<MapItem>> htItemByBitmapCache;
+        Dictionary<long, MultiBitMap> htMultiBitmapByAddress;
+        Dictionary<MultiBitMap, List<MapItem>> htItemByBitmapCache;
         /// <summary>
         /// Returns the multi-bitmaps whose start address lies near the range from startA to endA,
         /// plus every item that shares them. The sorted address table and both lookups are built
@@ -180,9 +179,9 @@ namespace CoreLib.IniMap
 
             if (addressArray == null)
             {
-                htMItemtemAdrr = new System.Collections.Generic.Dictionary<long, MultiBitMap>();
-                htItemByBitmapCache = new System.Collections.Generic.Dictionary<MultiBitMap, List<MapItem>>();
-                System.Collections.Generic.Dictionary<MultiBitMap, bool> ht = new System.Collections.Generic.Dictionary<MultiBitMap, bool>();
+                htMultiBitmapByAddress = new Dictionary<long, MultiBitMap>();
+                htItemByBitmapCache = new Dictionary<MultiBitMap, List<MapItem>>();
+                Dictionary<MultiBitMap, bool> ht = new Dictionary<MultiBitMap, bool>();
 
                 foreach (MapItem mpItem in Items)
                 {
@@ -193,13 +192,13 @@ namespace CoreLib.IniMap
                         // Each multi-bitmap is keyed by the start address of the first item seen
                         // for it, so two different multi-bitmaps starting at the same address make
                         // Add throw.
-                        htMItemtemAdrr.Add(mpItem.Bitmap.Address, mapb);
+                        htMultiBitmapByAddress.Add(mpItem.Bitmap.Address, mapb);
                     }
                     if (!htItemByBitmapCache.ContainsKey(mapb))
                         htItemByBitmapCache.Add(mapb, new List<MapItem>());
                     htItemByBitmapCache[mapb].Add(mpItem);
                 }
-                addressArray = htMItemtemAdrr.Keys.ToArray();
+                addressArray = htMultiBitmapByAddress.Keys.ToArray();
                 Array.Sort<Int64>(addressArray);
             }
 
@@ -226,7 +225,7 @@ namespace CoreLib.IniMap
                 for (int i = start; i < end; i++)
                 {
                     Int64 key = addressArray[i];
-                    MultiBitMap mb = htMItemtemAdrr[key];
+                    MultiBitMap mb = htMultiBitmapByAddress[key];
                     lstMBM.Add(mb);
                     lstItem.AddRange(htItemByBitmapCache[mb]);
                 }
@@ -309,8 +308,7 @@ namespace CoreLib.IniMap
             return groups;
         }
         /// <summary>
-        /// Groups by repeat and then by group id. A group id that QConvert cannot read as an int
-        /// falls under 0.
+        /// Groups by repeat and then by group id.
         /// </summary>
         public Dictionary<int, Dictionary<int, List<MapItem>>> GetItemsByRepeatedGroup()
         {
@@ -318,7 +316,7 @@ namespace CoreLib.IniMap
             foreach (MapItem item in Items)
             {
                 int _groupRepeatId = item.RepeatId;
-                int _parentGroupId = QConvert.GetIntOrZero(item.GroupId);
+                int _parentGroupId = item.GroupId;
                 if (!groups.ContainsKey(_groupRepeatId))
                 {
                     groups.Add(_groupRepeatId, new Dictionary<int, List<MapItem>>());
@@ -371,7 +369,6 @@ namespace CoreLib.IniMap
             Dictionary<int, Dictionary<string, MapItem>> groups = new Dictionary<int, Dictionary<string, MapItem>>();
             foreach (MapItem item in Items)
             {
-                int _parentGroupId = QConvert.GetIntOrZero( item.GroupId);
                 int _groupRepeatId = item.RepeatId;
                 if (!groups.ContainsKey(_groupRepeatId))
                 {
@@ -387,7 +384,7 @@ namespace CoreLib.IniMap
             return groups;
         }
 
-        System.Collections.Generic.Dictionary<int, Dictionary<string, MapItem>> _cache_GetItemsByRepeatedParamID;
+        Dictionary<int, Dictionary<string, MapItem>> _cache_GetItemsByRepeatedParamID;
         public Dictionary<int, Dictionary<string, MapItem>> GetItemsByRepeatedParamID()
         {
             // Built on the first call and reused afterwards, so items added later do not show up
@@ -396,7 +393,6 @@ namespace CoreLib.IniMap
             Dictionary<int, Dictionary<string, MapItem>> groups = new Dictionary<int, Dictionary<string, MapItem>>();
             foreach (MapItem item in Items)
             {
-                int _parentGroupId = QConvert.GetIntOrZero(item.GroupId);
                 int _groupRepeatId = item.RepeatId;
                 if (!groups.ContainsKey(_groupRepeatId))
                 {

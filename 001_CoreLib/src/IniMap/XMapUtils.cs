@@ -52,8 +52,8 @@ namespace CoreLib.IniMap
         public static void SetCentralInNetwork(BelmevioMap xMap, bool enabled)
         {
             int value = enabled ? 1 : 0;
-            MapItem centInNetWitc = GetCentralFlagByParamID(xMap, "Cent_Flags0016");
-            centInNetWitc.SetItemIntValue(value);
+            MapItem centInNetwork = GetCentralFlagByParamID(xMap, "Cent_Flags0016");
+            centInNetwork.SetItemIntValue(value);
         }
 
         /// <summary>
@@ -62,9 +62,9 @@ namespace CoreLib.IniMap
         /// <param name="xMap">xmap corrente</param>
         public static bool GetCentralInNetwork(BelmevioMap xMap)
         {
-            MapItem centInNetWitc = GetCentralFlagByParamID(xMap, "Cent_Flags0016");
+            MapItem centInNetwork = GetCentralFlagByParamID(xMap, "Cent_Flags0016");
             // Any value above zero counts as in network.
-            return centInNetWitc.GetItemIntValue() > 0 ;
+            return centInNetwork.GetItemIntValue() > 0 ;
         }
         #endregion
        
@@ -128,7 +128,6 @@ namespace CoreLib.IniMap
         }
         public static Dictionary<int, Dictionary<string, MapItem>> GetPointsByZone(BelmevioMap xMap, int nz, int nLoop)
         {
-            MapSection section = xMap.GetSectionByName("POINTS-L" + nLoop);
             var activePoints = GetActivePointsByID(xMap, nLoop);
             // Only active points are counted in a zone. An inactive point that still carries the
             // zone number is left out.
@@ -525,7 +524,6 @@ namespace CoreLib.IniMap
 
         public static MapItem GetAckComandItem(BelmevioMap xmap, ComandType cmd)
         {
-            List<MapItem> items = new List<MapItem>();
             // The acknowledge item is chosen by the numeric value of the command. Example:
             // LOOP_LEARN (0x0B) reads the item modbus0011.
             var key = "modbus" + ((int)cmd).ToString().PadLeft(4, '0');

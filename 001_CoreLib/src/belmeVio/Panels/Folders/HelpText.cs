@@ -31,9 +31,9 @@ namespace belmeVio.Panels.Folders
                 string line;
                 string group = "";
 
-                using (StreamReader stopProcessIni = new StreamReader(fileName))
+                using (StreamReader file = new StreamReader(fileName))
                 {
-                    while ((line = stopProcessIni.ReadLine()) != null)
+                    while ((line = file.ReadLine()) != null)
                     {
                         if (line.StartsWith(";") || line.Trim() == "")
                             continue;
@@ -48,7 +48,7 @@ namespace belmeVio.Panels.Folders
 
                         if (group == "config")
                         {
-                            string[] items = line.Trim().Split(new char[] { '=' });
+                            string[] items = line.Trim().Split('=');
                             if (items.Length > 1)
                             {
                                 string key = items[0].Trim();
@@ -64,7 +64,7 @@ namespace belmeVio.Panels.Folders
 
                         if (group != "" && htInfo.ContainsKey(group.ToLower()))
                         {
-                            string[] items = line.Trim().Split(new char[] { '=' });
+                            string[] items = line.Trim().Split('=');
                             if (items.Length > 1)
                             {
                                 string key = items[0];
