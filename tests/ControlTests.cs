@@ -304,7 +304,7 @@ namespace Tests
                 Assert.Throws<ArgumentOutOfRangeException>(() => numeric.Value = 11);
                 Raise(Ui.Find<MetroButton>(numeric, "btnUp"), "OnClick");
                 Assert.Equal("6", typed.Text);
-                Raise(Ui.Find<MetroButton>(numeric, "metroButton1"), "OnClick");
+                Raise(Ui.Find<MetroButton>(numeric, "btnDown"), "OnClick");
                 typed.Text = "10";
                 Raise(Ui.Find<MetroButton>(numeric, "btnUp"), "OnClick");
                 Assert.Equal(10m, numeric.Value);

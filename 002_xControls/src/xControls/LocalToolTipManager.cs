@@ -44,7 +44,7 @@ namespace xControls {
                             } else if(group.Equals("tooltip")) {
                                 // Values may contain '=': the parts after the key are joined
                                 // again with their '=' signs, so "a=b=c" gives value "b=c".
-                                string[] cfg = line.Trim().Split(new char[1] { '=' });
+                                string[] cfg = line.Trim().Split('=');
                                 if(cfg.Length > 1) {
                                     string tKey = cfg[0];
                                     string tValue = "";
@@ -62,7 +62,7 @@ namespace xControls {
                                     }
                                 }
                             } else if(group.Equals("config")) {
-                                string[] cfg = line.Trim().Split(new char[1] { '=' });
+                                string[] cfg = line.Trim().Split('=');
                                 if(cfg.Length > 1) {
                                     string tKey = cfg[0].Trim();
                                     // Only the text between the first and second '=' is compared,

@@ -142,9 +142,9 @@ namespace xControls.ctrl
             // same order, so cell columns line up with header columns.
             foreach (PropertyInfo pi in t.GetProperties())
             {
-                bool htHide = htPropNameToHide.Contains(pi.Name);
+                bool hiddenByName = htPropNameToHide.Contains(pi.Name);
                 var pAttr = (xGridFieldAttribute)System.Attribute.GetCustomAttribute(pi, typeof(xGridFieldAttribute));
-                if (htHide || (pAttr != null && pAttr.Hide))
+                if (hiddenByName || (pAttr != null && pAttr.Hide))
                     continue;
 
                 var button = new MetroLink();
@@ -222,10 +222,10 @@ namespace xControls.ctrl
             tbl.RowStyles.Add(new RowStyle(SizeType.Absolute, 20));
             foreach (PropertyInfo pi in dataRow.GetType().GetProperties())
             {
-                bool htHide = htPropNameToHide.Contains(pi.Name);
+                bool hiddenByName = htPropNameToHide.Contains(pi.Name);
                 var value = pi.GetValue(dataRow, null);
                 var pAttr = (xGridFieldAttribute)System.Attribute.GetCustomAttribute(pi, typeof(xGridFieldAttribute));
-                if (htHide || (pAttr != null && pAttr.Hide))
+                if (hiddenByName || (pAttr != null && pAttr.Hide))
                     continue;
                 // xMapControl is tested before Control so it reports through ItemSelected rather
                 // than Click. The value's own instance is placed in the cell; toggles keep their
@@ -288,8 +288,8 @@ namespace xControls.ctrl
                 lastCtrl = o;
                 SelectRow(o);
             }
-            object o1 = ((DataObj)sender).data;
-            cellClickEvent?.Invoke(o1, e);
+            object record = ((DataObj)sender).data;
+            cellClickEvent?.Invoke(record, e);
         }
 
         /// <summary>
@@ -330,11 +330,11 @@ namespace xControls.ctrl
         }
         public void SetCellBackColor(int nr, int nc, Color col)
         {
-            var labelText = tbl.GetControlFromPosition(nc, nr);
-            if (labelText is MetroLabel)
-                ((MetroLabel)labelText).CustomBackground = true;
-            labelText.BackColor = col;
-            labelText.Refresh();
+            var cellCtrl = tbl.GetControlFromPosition(nc, nr);
+            if (cellCtrl is MetroLabel)
+                ((MetroLabel)cellCtrl).CustomBackground = true;
+            cellCtrl.BackColor = col;
+            cellCtrl.Refresh();
         }
         public void RefreshRowControl(int nr)
         {
@@ -345,8 +345,8 @@ namespace xControls.ctrl
         }
         public void RefreshCellControl(int nr, int nc)
         {
-            var labelText = tbl.GetControlFromPosition(nc, nr);
-            labelText.Refresh();
+            var cellCtrl = tbl.GetControlFromPosition(nc, nr);
+            cellCtrl.Refresh();
         }
 
         protected override void Dispose(bool disposing)

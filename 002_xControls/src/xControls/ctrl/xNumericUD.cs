@@ -14,7 +14,7 @@ namespace xControls.ctrl
     {
         private MetroTextBox txt;
         private MetroButton btnUp;
-        private MetroButton metroButton1;
+        private MetroButton btnDown;
         private IContainer components = null;
 
         [Category("Action"), Description("Fires when the value is changed")]
@@ -82,7 +82,7 @@ namespace xControls.ctrl
         {
             this.txt = new MetroFramework.Controls.MetroTextBox();
             this.btnUp = new MetroFramework.Controls.MetroButton();
-            this.metroButton1 = new MetroFramework.Controls.MetroButton();
+            this.btnDown = new MetroFramework.Controls.MetroButton();
             this.SuspendLayout();
             // 
             // txt
@@ -109,22 +109,22 @@ namespace xControls.ctrl
             this.btnUp.TextAlign = System.Drawing.ContentAlignment.TopCenter;
             this.btnUp.Click += new System.EventHandler(this.btnUp_Click);
             // 
-            // metroButton1
+            // btnDown
             // 
-            this.metroButton1.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.metroButton1.Location = new System.Drawing.Point(207, 16);
-            this.metroButton1.Name = "metroButton1";
-            this.metroButton1.Size = new System.Drawing.Size(21, 14);
-            this.metroButton1.TabIndex = 2;
-            this.metroButton1.Text = "↓";
-            this.metroButton1.TextAlign = System.Drawing.ContentAlignment.TopCenter;
-            this.metroButton1.Click += new System.EventHandler(this.btnDown_Click);
+            this.btnDown.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.btnDown.Location = new System.Drawing.Point(207, 16);
+            this.btnDown.Name = "btnDown";
+            this.btnDown.Size = new System.Drawing.Size(21, 14);
+            this.btnDown.TabIndex = 2;
+            this.btnDown.Text = "↓";
+            this.btnDown.TextAlign = System.Drawing.ContentAlignment.TopCenter;
+            this.btnDown.Click += new System.EventHandler(this.btnDown_Click);
             // 
             // xNumericUD
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Controls.Add(this.metroButton1);
+            this.Controls.Add(this.btnDown);
             this.Controls.Add(this.btnUp);
             this.Controls.Add(this.txt);
             this.MinimumSize = new System.Drawing.Size(100, 30);

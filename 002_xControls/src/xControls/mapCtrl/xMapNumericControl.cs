@@ -126,7 +126,7 @@ namespace xControls.mapCtrl
             {
                 val = mItem.Bitmap.ULongValue;
                 // The value is read as signed only when negative values are allowed.
-                if (numUD.Minimum < (decimal)0)
+                if (numUD.Minimum < 0)
                 {
                     val = mItem.Bitmap.LongValue;
                 }

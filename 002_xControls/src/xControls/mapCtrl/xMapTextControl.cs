@@ -79,13 +79,13 @@ namespace xControls.mapCtrl
             }
 
             // Removing before adding keeps a single Click subscription when InitItem runs again.
-            txt.Click -= new EventHandler(Chk_SelectEvent);
-            txt.Click += new EventHandler(Chk_SelectEvent);
+            txt.Click -= new EventHandler(Txt_SelectEvent);
+            txt.Click += new EventHandler(Txt_SelectEvent);
 
             this.Refresh();
         }
 
-        private void Chk_SelectEvent(object sender, EventArgs e)
+        private void Txt_SelectEvent(object sender, EventArgs e)
         {
             this.OnItemSelected();
         }
@@ -260,8 +260,8 @@ namespace xControls.mapCtrl
             this.txt.Text = BITMAP8.GetAsciiString(d, false);
             this.txt.TextChanged -= new EventHandler(this.Txt_TextChangedStringVal);
             this.txt.TextChanged += new EventHandler(this.Txt_TextChangedStringVal);
-            this.txt.GotFocus -= Chk_SelectEvent;
-            this.txt.GotFocus += Chk_SelectEvent;
+            this.txt.GotFocus -= Txt_SelectEvent;
+            this.txt.GotFocus += Txt_SelectEvent;
         }
 
         private void InitXWString()
@@ -271,8 +271,8 @@ namespace xControls.mapCtrl
             this.txt.Text = BITMAP8.GetXWAsciiString(d, false, false);
             this.txt.TextChanged -= new EventHandler(this.Txt_TextChangedXWStringVal);
             this.txt.TextChanged += new EventHandler(this.Txt_TextChangedXWStringVal);
-            this.txt.GotFocus -= Chk_SelectEvent;
-            this.txt.GotFocus += Chk_SelectEvent;
+            this.txt.GotFocus -= Txt_SelectEvent;
+            this.txt.GotFocus += Txt_SelectEvent;
         }
 
         private void InitStringIP()
@@ -282,8 +282,8 @@ namespace xControls.mapCtrl
             this.txt.Text = BITMAP8.GetIP4AddressString(d);
             this.txt.TextChanged -= new EventHandler(this.Txt_TextChangedStringIPVal);
             this.txt.TextChanged += new EventHandler(this.Txt_TextChangedStringIPVal);
-            this.txt.GotFocus -= Chk_SelectEvent;
-            this.txt.GotFocus += Chk_SelectEvent;
+            this.txt.GotFocus -= Txt_SelectEvent;
+            this.txt.GotFocus += Txt_SelectEvent;
         }
 
         private void InitStringTel()
@@ -294,8 +294,8 @@ namespace xControls.mapCtrl
             this.txt.Text = BITMAP8.GetNibbleTelefono(d);
             this.txt.TextChanged -= Txt_TextChangedStringTelVal;
             this.txt.TextChanged += new EventHandler(this.Txt_TextChangedStringTelVal);
-            this.txt.GotFocus -= Chk_SelectEvent;
-            this.txt.GotFocus += Chk_SelectEvent;
+            this.txt.GotFocus -= Txt_SelectEvent;
+            this.txt.GotFocus += Txt_SelectEvent;
         }
         private void InitStringCode()
         {
@@ -304,8 +304,8 @@ namespace xControls.mapCtrl
             this.txt.Text = BITMAP8.GetNibbleCode(d);
             this.txt.TextChanged -= Txt_TextChangedStringCodeVal;
             this.txt.TextChanged += new EventHandler(this.Txt_TextChangedStringCodeVal);
-            this.txt.GotFocus -= Chk_SelectEvent;
-            this.txt.GotFocus += Chk_SelectEvent;
+            this.txt.GotFocus -= Txt_SelectEvent;
+            this.txt.GotFocus += Txt_SelectEvent;
         }
 
         private void InitUIntValue()
@@ -313,8 +313,8 @@ namespace xControls.mapCtrl
             this.txt.Text = this.mItem.Bitmap.ULongValue.ToString();
             this.txt.TextChanged -= Txt_TextChangedUIntVal;
             this.txt.TextChanged += new EventHandler(this.Txt_TextChangedUIntVal);
-            this.txt.GotFocus -= Chk_SelectEvent;
-            this.txt.GotFocus += Chk_SelectEvent;
+            this.txt.GotFocus -= Txt_SelectEvent;
+            this.txt.GotFocus += Txt_SelectEvent;
         }
 
         private void InitSIntValue()
@@ -322,8 +322,8 @@ namespace xControls.mapCtrl
             this.txt.Text = this.mItem.Bitmap.LongValue.ToString();
             this.txt.TextChanged -= Txt_TextChangedSIntVal;
             this.txt.TextChanged += new EventHandler(this.Txt_TextChangedSIntVal);
-            this.txt.GotFocus -= Chk_SelectEvent;
-            this.txt.GotFocus += Chk_SelectEvent;
+            this.txt.GotFocus -= Txt_SelectEvent;
+            this.txt.GotFocus += Txt_SelectEvent;
         }
 
         private void InitHIntValue()
@@ -337,8 +337,8 @@ namespace xControls.mapCtrl
             if (this.mItem.ItemSize == MapItem.ItemSizeType.H8) this.txt.MaxLength = 2;
             this.txt.TextChanged -= Txt_TextChangedHIntVal;
             this.txt.TextChanged += new EventHandler(this.Txt_TextChangedHIntVal);
-            this.txt.GotFocus -= Chk_SelectEvent;
-            this.txt.GotFocus += Chk_SelectEvent;
+            this.txt.GotFocus -= Txt_SelectEvent;
+            this.txt.GotFocus += Txt_SelectEvent;
         }
 
         /// <summary>

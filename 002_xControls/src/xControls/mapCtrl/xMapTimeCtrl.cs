@@ -48,13 +48,13 @@ namespace xControls.mapCtrl
         private void InitNumValue()
         {
             // Focus Event
-            numH.GotFocus -= Chk_SelectEvent;
-            numH.GotFocus += Chk_SelectEvent;
-            numM.GotFocus -= Chk_SelectEvent;
-            numM.GotFocus += Chk_SelectEvent;
+            numH.GotFocus -= Num_SelectEvent;
+            numH.GotFocus += Num_SelectEvent;
+            numM.GotFocus -= Num_SelectEvent;
+            numM.GotFocus += Num_SelectEvent;
         }
 
-        private void Chk_SelectEvent(object sender, EventArgs e)
+        private void Num_SelectEvent(object sender, EventArgs e)
         {
             OnItemSelected();
         }
@@ -93,9 +93,9 @@ namespace xControls.mapCtrl
             int m = (int)numM.Value;
 
             // Example: 2 h 15 min is stored as 135 minutes.
-            int ss = h * 60 + m;
+            int totalMinutes = h * 60 + m;
 
-            mItem.SetItemIntValue(ss);
+            mItem.SetItemIntValue(totalMinutes);
             OnValueChanged();
         }
         #endregion

@@ -113,8 +113,7 @@ namespace xControls.mapCtrl
 
         private void InitBitValue()
         {
-            bool v = mItem.GetItemBitValue(nBitinByte);
-            toggle.Checked = v;
+            toggle.Checked = mItem.GetItemBitValue(nBitinByte);
 
             // Removing before adding keeps a single handler for each event if InitItem runs again.
             toggle.CheckedChanged -= Chk_CheckedChanged;

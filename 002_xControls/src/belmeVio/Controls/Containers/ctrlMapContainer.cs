@@ -260,7 +260,7 @@ namespace belmeVio.Controls.Containers
             // Layout is suspended so adding many controls does not re-layout after each one.
             container.SuspendLayout();
             Padding cmargin = new Padding(0);
-            int currentDx = 0;
+            int currentTop = 0;
             foreach (var item in mItems)
             {
                 if (!item.Hidden)
@@ -270,8 +270,8 @@ namespace belmeVio.Controls.Containers
                     c.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
                     c.Margin = cmargin;
                     
-                    c.Top = currentDx;
-                    currentDx += c.Height;
+                    c.Top = currentTop;
+                    currentTop += c.Height;
                     container.Controls.Add(c);
 
                 }
