@@ -309,7 +309,7 @@ namespace CoreLib.Connections
             if (perc > 100) perc = 100;
 
             ////execute on other thread
-            SendOrPostCallback cb2 = (o) =>
+            SendOrPostCallback cb = (o) =>
             {
                 ProgressStatus ps = (ProgressStatus)o;
                 ps.xdata.onProgress(ps.perc);
@@ -318,14 +318,14 @@ namespace CoreLib.Connections
             // All callbacks are posted to the context captured in the constructor. The first
             // GetInstance call must therefore happen on the UI thread, or there is no context to
             // post to.
-            synchronizationContext.Post(cb2, new ProgressStatus() { xdata = xdata, perc = perc });
+            synchronizationContext.Post(cb, new ProgressStatus() { xdata = xdata, perc = perc });
 
         }
 
         private void callOnReadEndResponse(XSyncData xdata)
         {
             //execute on other thread
-            SendOrPostCallback cb2 = (o) =>
+            SendOrPostCallback cb = (o) =>
             {
                 XSyncData xData = (XSyncData)o;
                 // Received packets are turned back into map items inside the posted callback, so
@@ -334,29 +334,29 @@ namespace CoreLib.Connections
                 xData.onReadEnd(items);
             };
 
-            synchronizationContext.Post(cb2, xdata);
+            synchronizationContext.Post(cb, xdata);
         }
         private void callOnError(XSyncData xdata, int errorType, string errMessage)
         {
             //execute on other thread
-            SendOrPostCallback cb2 = (o) =>
+            SendOrPostCallback cb = (o) =>
             {
                 XSyncData xData = (XSyncData)o;
                 xData.onError(errorType, errMessage);
             };
 
-            synchronizationContext.Post(cb2, xdata);
+            synchronizationContext.Post(cb, xdata);
         }
         private void callOnWriteEnd(XSyncData xdata)
         {
             //execute on other thread
-            SendOrPostCallback cb2 = (o) =>
+            SendOrPostCallback cb = (o) =>
             {
                 XSyncData xData = (XSyncData)o;
                 xData.onWriteEnd();
             };
 
-            synchronizationContext.Post(cb2, xdata);
+            synchronizationContext.Post(cb, xdata);
         }
         
 
@@ -483,11 +483,11 @@ namespace CoreLib.Connections
         {
             //step1 check se ci sono dati in coda da sincronizzare
             BITMAP32 tickRead = new BITMAP32();
-            PacchettoBelmeVio pk3 = new PacchettoBelmeVio(0, ReadMask, 4);
-            this.logSendPack(pk3);
+            PacchettoBelmeVio pkReadMask = new PacchettoBelmeVio(0, ReadMask, 4);
+            this.logSendPack(pkReadMask);
             if (isConnected())
             {
-                SendStatus stSend = this.pa4.InviaPacchettoBelmeVio(pk3);
+                SendStatus stSend = this.pa4.InviaPacchettoBelmeVio(pkReadMask);
                 if (stSend == SendStatus.OK)
                 {
                     ReciveStatus rcStatus;
@@ -517,11 +517,11 @@ namespace CoreLib.Connections
                 {
                     //ho una sincronizzazione da effettuare
                     int asyncReadMemAddr = AsyncReadAddr + (i*40);
-                    PacchettoBelmeVio pk4 = new PacchettoBelmeVio(0, asyncReadMemAddr, MAX_DATA_LEN);
-                    this.logSendPack(pk4);
+                    PacchettoBelmeVio pkSlot = new PacchettoBelmeVio(0, asyncReadMemAddr, MAX_DATA_LEN);
+                    this.logSendPack(pkSlot);
                     if (isConnected())
                     {
-                        SendStatus stSend = this.pa4.InviaPacchettoBelmeVio(pk4);
+                        SendStatus stSend = this.pa4.InviaPacchettoBelmeVio(pkSlot);
                         if (stSend == SendStatus.OK)
                         {
                             ReciveStatus rcStatus;
@@ -589,14 +589,14 @@ namespace CoreLib.Connections
                                                     sendTick.SetAt(i, true);
 
                                                     //scrivo che ho letto la risposta
-                                                    PacchettoBelmeVio pkres1 = new PacchettoBelmeVio(0, WriteMask, sendTick.ToByteArray());
+                                                    PacchettoBelmeVio pkAck = new PacchettoBelmeVio(0, WriteMask, sendTick.ToByteArray());
                                                     // The reply to this acknowledgement is only logged.
                                                     // Its status does not affect delivery of the data.
-                                                    this.pa4.InviaPacchettoBelmeVio(pkres1);
+                                                    this.pa4.InviaPacchettoBelmeVio(pkAck);
 
                                                     ReciveStatus rcsend1;
-                                                    PacchettoA4 pkres2 = this.pa4.RiceviPacchettoBelmeVio(out rcsend1);
-                                                    logRecvPack(pkres2);
+                                                    PacchettoA4 pkAckReply = this.pa4.RiceviPacchettoBelmeVio(out rcsend1);
+                                                    logRecvPack(pkAckReply);
 
                                                     //assegno la risposta alla sessione corretta
                                                     foreach (var xsd in xDataList)

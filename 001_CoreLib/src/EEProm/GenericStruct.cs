@@ -43,7 +43,7 @@ namespace CoreLib.EEProm
 
 
 
-        #region IByteArray Members?
+        #region IByteArray Members
 
         public byte[] ToByteArray()
         {
