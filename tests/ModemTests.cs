@@ -104,6 +104,19 @@ namespace Tests
                 Assert.Equal(new[] { TipoEvento.WAIT_CALL, TipoEvento.CALL_FOUND, TipoEvento.CONNECT, TipoEvento.DISCONNECT }, events.ToArray());
             }
 
+            // With no call coming, ending the wait ends the listener too.
+            using (new StandIn("COM7", "--modem", "--number", "100"))
+            {
+                ModemConnection idle = new ModemConnection("COM7", 9600, "100");
+                bool waiting = false;
+                idle.SetEvent(t => waiting |= t == TipoEvento.WAIT_CALL);
+                idle.StartCallListener();
+                Thread listener = (Thread)typeof(ModemConnection).GetField("th_wait_call", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(idle);
+                for (int i = 0; i < 50 && !waiting; i++) Thread.Sleep(100);
+                idle.EndWaitCall();
+                Assert.True(listener.Join(2000));
+            }
+
             // On a port that cannot be opened it tries again every 500 ms, and keeps no program alive.
             ModemConnection nowhere = Watch(new ModemConnection("COM0", 9600, "100"));
             nowhere.StartCallListener();

@@ -352,8 +352,8 @@ namespace CoreLib.Connections
             // started.
             try
             {
-                if (th_wait_call.IsAlive) th_wait_call.Abort();
                 serial.Close();
+                if (th_wait_call.IsAlive) th_wait_call.Abort();
                 InvokeEvent(TipoEvento.DISCONNECT);
             }
             catch { }
