@@ -26,6 +26,11 @@ namespace Tests
             return modem;
         }
 
+        private static Thread Listener(ModemConnection modem)
+        {
+            return (Thread)typeof(ModemConnection).GetField("th_wait_call", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(modem);
+        }
+
         [Fact]
         public void DialsWithTheConfiguredCommandAndHangsUp()
         {
@@ -111,7 +116,7 @@ namespace Tests
                 bool waiting = false;
                 idle.SetEvent(t => waiting |= t == TipoEvento.WAIT_CALL);
                 idle.StartCallListener();
-                Thread listener = (Thread)typeof(ModemConnection).GetField("th_wait_call", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(idle);
+                Thread listener = Listener(idle);
                 for (int i = 0; i < 50 && !waiting; i++) Thread.Sleep(100);
                 idle.EndWaitCall();
                 Assert.True(listener.Join(2000));
@@ -121,7 +126,7 @@ namespace Tests
             ModemConnection nowhere = Watch(new ModemConnection("COM0", 9600, "100"));
             nowhere.StartCallListener();
             Thread.Sleep(1200);
-            Assert.True(((Thread)typeof(ModemConnection).GetField("th_wait_call", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(nowhere)).IsBackground);
+            Assert.True(Listener(nowhere).IsBackground);
             nowhere.EndWaitCall();
             lock (events) Assert.InRange(events.Count(t => t == TipoEvento.ERROR), 1, 4);
         }
